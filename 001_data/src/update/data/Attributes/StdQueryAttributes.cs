@@ -1,0 +1,34 @@
+using System;
+
+namespace Priletra.update.data.Attributes 
+{
+    public class StdQueryFilterAttribute : Attribute
+    {
+        public string Filter { get; set; }
+
+        public StdQueryFilterAttribute(string Filter)
+        {
+            this.Filter = Filter;
+        }
+    }
+
+    public class StdQueryTextFormatAttribute : Attribute
+    {
+        public string Format { get; set; }
+
+        public StdQueryTextFormatAttribute(string Format)
+        {
+            this.Format = Format;
+        }
+    }
+
+    public class StdQueryToolTipFormatAttribute : Attribute
+    {
+        public string Format { get; set; }
+
+        public StdQueryToolTipFormatAttribute(string Format)
+        {
+            this.Format = Format;
+        }
+    }
+}

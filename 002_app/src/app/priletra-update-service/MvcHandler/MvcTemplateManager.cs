@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using System.IO;
+using RazorEngine.Templating;
+
+namespace Priletra.update.service.MvcHandler {
+    public class MvcTemplateManager : Dictionary<ITemplateKey, ITemplateSource>, ITemplateManager {
+        private static readonly Dictionary<string, string> ViewAreaStart = new Dictionary<string, string>();
+        private static string _ViewStart;
+
+        public void AddDynamic(ITemplateKey Key, ITemplateSource Source) {
+            this.Add(Key, Source);
+        }
+
+        public ITemplateSource Resolve(ITemplateKey Key) {
+            if (base.ContainsKey(Key) == false) {
+                string Name = Key.Name.Replace("~", ".");
+
+
+                if (Name.Contains("/DisplayTemplates/")) {
+                    var Source = new LoadedTemplateSource(new StreamReader(Name).ReadToEnd());
+                    lock (this) {
+                        if (!ContainsKey(Key)) Add(Key, Source);
+                    }
+                }
+                else if (Name.StartsWith("./Areas")) {
+                    var Prts = Name.Split('/');
+
+                    if (Prts[4] == "Shared") {
+                        var Source = new LoadedTemplateSource(new StreamReader(Name).ReadToEnd());
+                        lock (this) {
+                            if (!ContainsKey(Key)) Add(Key, Source);
+                        }
+                    }
+                    else {
+                        string AreaName = Prts[2].ToLower();
+
+                        if (!ViewAreaStart.ContainsKey(AreaName)) {
+                            ViewAreaStart.Add(AreaName, new StreamReader($"./Areas/{AreaName}/Views/_ViewStart.cshtml").ReadToEnd());
+                        }
+
+                        var Source = new LoadedTemplateSource(ViewAreaStart[AreaName] + new StreamReader(Name).ReadToEnd());
+                        lock (this) {
+                            if (!ContainsKey(Key)) Add(Key, Source);
+                        }
+                    }
+                }
+                else if (Name.StartsWith("./Views/Shared")) {
+                    var Source = new LoadedTemplateSource(new StreamReader(Name).ReadToEnd());
+                    if (!ContainsKey(Key)) Add(Key, Source);
+                }
+                else {
+                    if (_ViewStart == null) {
+                        _ViewStart = new StreamReader("./Views/_ViewStart.cshtml").ReadToEnd();
+                    }
+                    var Source = new LoadedTemplateSource(_ViewStart + new StreamReader(Name).ReadToEnd());
+                    lock (this) {
+                        if (!ContainsKey(Key)) Add(Key, Source);
+                    }
+                }
+            }
+            return base[Key];
+        }
+
+        public ITemplateKey GetKey(string Name, ResolveType ResolveType, ITemplateKey Context) {
+            return new NameOnlyTemplateKey(Name, ResolveType, Context);
+        }
+    }
+}

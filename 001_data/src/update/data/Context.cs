@@ -27,7 +27,7 @@ namespace Priletra.update.data
         public Context(string ConnectionString) : base(ConnectionString)
         {
             Database.SetInitializer(new CreateDatabaseIfNotExists<Context>());
-            Database.SetInitializer(new MigrateDatabaseToLatestVersion<Context, Configuration>());
+            Database.SetInitializer(new MigrateDatabaseToLatestVersion<Context, Configuration>(true));
             Database.Initialize(false);
         }
 

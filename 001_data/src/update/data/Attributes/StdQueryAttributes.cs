@@ -2,6 +2,16 @@ using System;
 
 namespace Priletra.update.data.Attributes 
 {
+    public class StdQueryNameAttribute : Attribute
+    {
+        public string Name { get; set; }
+
+        public StdQueryNameAttribute(string Name)
+        {
+            this.Name = Name;
+        }
+    }
+
     public class StdQueryFilterAttribute : Attribute
     {
         public string Filter { get; set; }

@@ -539,10 +539,10 @@ namespace Priletra.update.service.MvcHandler
                                 if (!string.IsNullOrWhiteSpace(controller))
                                 {
                                     //Override windows update v4 controller errors
-                                    if (String.Equals(controller, nameof(UpdateController.GetUpdateEntries), StringComparison.OrdinalIgnoreCase))
+                                    if (String.Equals(controller, nameof(Controller.InstallationController.GetUpdateEntries), StringComparison.OrdinalIgnoreCase))
                                     {
                                         controller = "installation";
-                                        action = nameof(UpdateController.GetUpdateEntries);
+                                        action = nameof(Controller.InstallationController.GetUpdateEntries);
                                         noParams = true;
                                     }
 

@@ -49,9 +49,9 @@ namespace Priletra.update.service
             }
         }
 
-        private static readonly SemaphoreSlim SleepingSemaphore = new SemaphoreSlim(0, 1);
-        private static readonly SemaphoreSlim WakedUpSemaphore = new SemaphoreSlim(1, 1);
-        private static readonly SemaphoreSlim WakingSemaphore = new SemaphoreSlim(1, 1);
+        private readonly SemaphoreSlim SleepingSemaphore = new SemaphoreSlim(0, 1);
+        private readonly SemaphoreSlim WakedUpSemaphore = new SemaphoreSlim(1, 1);
+        private readonly SemaphoreSlim WakingSemaphore = new SemaphoreSlim(1, 1);
 
         private sealed class WaitAndReleaseOnDispose : IDisposable
         {

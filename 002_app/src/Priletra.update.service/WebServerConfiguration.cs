@@ -1,11 +1,8 @@
 using log4net.Appender;
 using Microsoft.Owin;
-using Microsoft.Owin.BuilderProperties;
 using Microsoft.Owin.Security;
 using Owin;
 using Priletra.update.service.MvcHandler;
-using Priletra.update.service.Properties;
-using Priletra.update.service.UpdateHandler;
 using Priletra.update.web;
 using RazorEngine;
 using RazorEngine.Configuration;

@@ -1,6 +1,6 @@
 using Priletra.update.data;
 using Priletra.update.web.Models;
-using Priletra.update.web.Web.Common;
+using System.Collections.Generic;
 using System.DirectoryServices.ActiveDirectory;
 using System.Linq;
 using System.Linq.Expressions;
@@ -29,11 +29,13 @@ namespace Priletra.update.web.Controllers
       }
     }
 
-    private IQueryable<Workstation> GetWorkstations(int? Id, Context Db)
+    private IEnumerable<Workstation> GetWorkstations(int? Id, Context Db)
     {
       return Db
         .Workstations
         .Where(X => !Id.HasValue || X.ID == Id)
+        .Select(X => new { X.ID, X.SID, X.Name, Infos = X.Infos.Select(W => new { W.Name, W.Text, W.ToolTip }) })
+        .ToArray()
         .Select(X => new Workstation
         {
           Id = X.ID,

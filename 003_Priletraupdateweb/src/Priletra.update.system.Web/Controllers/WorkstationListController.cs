@@ -1,6 +1,5 @@
 using Priletra.update.data;
 using Priletra.update.web.Models;
-using Priletra.update.web.Web.Common;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;

@@ -10,7 +10,7 @@ namespace Priletra.update.web.Controllers
 {
   public class WorkstationQueriesController : Controller
   {
-    public static IEnumerable<UpdateQuery.StdQueries> StdQueries;
+    public static IEnumerable<UpdateQuery.StdQueries> StdQueries = Enum.GetValues(typeof(UpdateQuery.StdQueries)).Cast<UpdateQuery.StdQueries>().Where(X => X >= 0);
 
     public class WorkstationQueries
     {

@@ -23,7 +23,7 @@ namespace Priletra.update.web.Controllers
             using (Context Db = Context.NewContext())
             {
                 ViewData["UpdateServiceURL"] = Db.Configs
-                    .Where(X => X.ConfigKey == ConfigKeys.URL)
+                    .Where(X => X.ConfigKey == Config.Configurations.UpdateServerAddress)
                     .Select(X => X.ConfigValue)
                     .FirstOrDefault()
                     ?.Replace("*", Name)

@@ -6,6 +6,7 @@ using Priletra.update.data;
 using Priletra.update.data.Models;
 using Priletra.update.web.Models;
 using static Priletra.update.data.Models.UpdatePermission;
+using UpdatePermission = Priletra.update.data.Models.UpdatePermission;
 using System.Data.Entity;
 
 namespace Priletra.update.web.Controllers
@@ -28,7 +29,7 @@ namespace Priletra.update.web.Controllers
                 PermissionToUpdate Rights = Db.UpdatePermissions
                                          .Where(X => X.BaseUpdateID == null && X.GroupSID == "")
                                          .Select(X => X.Permission)
-                                         .DefaultIfEmpty(PermissionToUpdate.Show)
+                                         .DefaultIfEmpty(PermissionToUpdate.Allowed)
                                          .FirstOrDefault();
 
                 UpdatePermission Permission = Db.UpdatePermissions.FirstOrDefault(X => X.BaseUpdateID == null && X.GroupSID == Sid);
@@ -38,21 +39,21 @@ namespace Priletra.update.web.Controllers
                     {
                         GroupSID = Sid,
                         BaseUpdateID = null,
-                        Permission = Rights == PermissionToUpdate.Show ? PermissionToUpdate.Hide : PermissionToUpdate.Show
+                        Permission = Rights == PermissionToUpdate.Allowed ? PermissionToUpdate.Denied : PermissionToUpdate.Allowed
                     };
                     Db.UpdatePermissions.Add(Permission);
                 }
                 else if(Sid==string.Empty)
                 {
-                    Permission.Permission = Rights == PermissionToUpdate.Show ? PermissionToUpdate.Hide : PermissionToUpdate.Show;
+                    Permission.Permission = Rights == PermissionToUpdate.Allowed ? PermissionToUpdate.Denied : PermissionToUpdate.Allowed;
                 }
                 else if(Permission.Permission==Rights)
                 {
-                    Permission.Permission = PermissionToUpdate.Default;
+                    Permission.Permission = PermissionToUpdate.Std;
                 }
-                else if(Permission.Permission == PermissionToUpdate.Default)
+                else if(Permission.Permission == PermissionToUpdate.Std)
                 {
-                    Permission.Permission = Rights == PermissionToUpdate.Show ? PermissionToUpdate.Hide : PermissionToUpdate.Show;
+                    Permission.Permission = Rights == PermissionToUpdate.Allowed ? PermissionToUpdate.Denied : PermissionToUpdate.Allowed;
                 }
                 else
                 {
@@ -61,9 +62,9 @@ namespace Priletra.update.web.Controllers
 
                 Db.SaveChanges();
 
-                return Permission.Permission == PermissionToUpdate.Default 
+                return Permission.Permission == PermissionToUpdate.Std 
                          ? (bool?)null 
-                         : Permission.Permission == PermissionToUpdate.Show 
+                         : Permission.Permission == PermissionToUpdate.Allowed 
                              ? true 
                              : false;
             }            
@@ -86,17 +87,17 @@ namespace Priletra.update.web.Controllers
             using (Context Db = Context.NewContext())
             {
                 UpdatePermission Allgemein = Db.UpdatePermissions.FirstOrDefault(X => X.BaseUpdateID == null && X.GroupSID == Sid);
-                if (Allgemein != null && Allgemein.Permission != PermissionToUpdate.Default)
+                if (Allgemein != null && Allgemein.Permission != PermissionToUpdate.Std)
                 {
-                    Show = Allgemein.Permission == PermissionToUpdate.Show;
+                    Show = Allgemein.Permission == PermissionToUpdate.Allowed;
                 }
                 else if (!string.IsNullOrWhiteSpace(Sid))
                 {
                     Show = Db.UpdatePermissions
                                 .Where(X => X.BaseUpdateID == null && X.GroupSID == "")
                                 .Select(X => X.Permission)
-                                .DefaultIfEmpty(PermissionToUpdate.Show)
-                                .FirstOrDefault() == PermissionToUpdate.Show;
+                                .DefaultIfEmpty(PermissionToUpdate.Allowed)
+                                .FirstOrDefault() == PermissionToUpdate.Allowed;
                 }
 
                 UpdatePermission Permission = string.IsNullOrWhiteSpace(Sid)
@@ -105,19 +106,19 @@ namespace Priletra.update.web.Controllers
 
                 if (Permission != null)
                 {
-                    if (((int)Permission.Permission & (int)PermissionToUpdate.Approve) == 0)
+                    if (((int)Permission.Permission & (int)PermissionToUpdate.Forced) == 0)
                     {
-                        if (Permission.Permission == PermissionToUpdate.Default)
+                        if (Permission.Permission == PermissionToUpdate.Std)
                         {
-                            Permission.Permission = Show ? PermissionToUpdate.Hide : PermissionToUpdate.Show;
+                            Permission.Permission = Show ? PermissionToUpdate.Denied : PermissionToUpdate.Allowed;
                         }
-                        else if (Permission.Permission == PermissionToUpdate.Show)
+                        else if (Permission.Permission == PermissionToUpdate.Allowed)
                         {
-                            Permission.Permission = Show ? PermissionToUpdate.Default : PermissionToUpdate.Hide;
+                            Permission.Permission = Show ? PermissionToUpdate.Std : PermissionToUpdate.Denied;
                         }
                         else
                         {
-                            Permission.Permission = Show ? PermissionToUpdate.Show : PermissionToUpdate.Default;
+                            Permission.Permission = Show ? PermissionToUpdate.Allowed : PermissionToUpdate.Std;
                         }
                     }
                 }
@@ -127,16 +128,16 @@ namespace Priletra.update.web.Controllers
                     {
                         GroupSID = Sid,
                         BaseUpdateID = Id,
-                        Permission = Show ? PermissionToUpdate.Hide :  PermissionToUpdate.Show
+                        Permission = Show ? PermissionToUpdate.Denied :  PermissionToUpdate.Allowed
                     };
                     Db.UpdatePermissions.Add(Permission);
                 }
 
                 Db.SaveChanges();
 
-                return Permission.Permission == PermissionToUpdate.Default 
+                return Permission.Permission == PermissionToUpdate.Std 
                             ? (bool?)null 
-                            :(Permission.Permission&PermissionToUpdate.Show) > 0;
+                            :(Permission.Permission&PermissionToUpdate.Allowed) > 0;
             }
         }
 
@@ -157,18 +158,18 @@ namespace Priletra.update.web.Controllers
 
                 if (Permission != null)
                 {
-                    if (((int)Permission.Permission & (int)PermissionToUpdate.Approve) == 0)
+                    if (((int)Permission.Permission & (int)PermissionToUpdate.Forced) == 0)
                     {
-                        Permission.Permission = PermissionToUpdate.Approve | PermissionToUpdate.Show;
+                        Permission.Permission = PermissionToUpdate.Forced | PermissionToUpdate.Allowed;
                     }
-                    else if (((int)Permission.Permission & (int)PermissionToUpdate.Hide) == 0
+                    else if (((int)Permission.Permission & (int)PermissionToUpdate.Denied) == 0
                                 && !string.IsNullOrWhiteSpace(Sid))
                     {
-                        Permission.Permission = PermissionToUpdate.Approve | PermissionToUpdate.Hide;
+                        Permission.Permission = PermissionToUpdate.Forced | PermissionToUpdate.Denied;
                     }
                     else
                     {
-                        Permission.Permission = PermissionToUpdate.Default;
+                        Permission.Permission = PermissionToUpdate.Std;
                     }
                 }
                 else
@@ -177,16 +178,16 @@ namespace Priletra.update.web.Controllers
                     {
                         GroupSID = Sid,
                         BaseUpdateID = Id,
-                        Permission = PermissionToUpdate.Approve | PermissionToUpdate.Show
+                        Permission = PermissionToUpdate.Forced | PermissionToUpdate.Allowed
                     };
                     Db.UpdatePermissions.Add(Permission);
                 }
 
                 Db.SaveChanges();
 
-                return ((int)Permission.Permission & (int)PermissionToUpdate.Approve) == 0 && !string.IsNullOrWhiteSpace(Sid)
+                return ((int)Permission.Permission & (int)PermissionToUpdate.Forced) == 0 && !string.IsNullOrWhiteSpace(Sid)
                             ? (bool?)null
-                            : (Permission.Permission & PermissionToUpdate.Show) > 0;
+                            : (Permission.Permission & PermissionToUpdate.Allowed) > 0;
             }
         }
     }

@@ -79,7 +79,7 @@ namespace Priletra.update.web.Controllers
         {
             using (Context Db = Context.NewContext())
             {
-                if(NewQuery.Modus == QueryModus.Standard)
+                if(NewQuery.Modus == QueryModus.StdQuery)
                 {
                     UpdateQuery Entry = new UpdateQuery((StdQueries)int.Parse(NewQuery.Query)) { Name = NewQuery.Bezeichnung };
                     Db.UpdateQueries.Add(Entry);

@@ -167,7 +167,7 @@ namespace Priletra.update.web.Controllers
                         perms.Where(Y=>Y.GroupSID == X.Sid && Y.BaseUpdateID==null)
                         .Select(Y=> Y.Permission as PermissionToUpdate?)
                         .FirstOrDefault() is PermissionToUpdate std && std != 0
-                        ? (std & PermissionToUpdate.Installieren) > 0 :
+                        ? (std & PermissionToUpdate.Allowed) > 0 :
                         X.Sid==""?true:null as bool?,
                         Permissions = X.Sid == "" ? 
                         Updates.Select(U => new
@@ -176,16 +176,16 @@ namespace Priletra.update.web.Controllers
                             Permission = perms
                                 .Where(Y => Y.GroupSID != null && Y.GroupSID == X.Sid && Y.BaseUpdateID == U.UpdateId)
                                 .Select(Y => Y.Permission)
-                                .DefaultIfEmpty(0).FirstOrDefault() 
+                                .DefaultIfEmpty(PermissionToUpdate.Std).FirstOrDefault() 
                         }).Select(Y=> new
                         {
                             Y.BaseUpdateID,
                             
                             Allowed = 
-                            Y.Permission != 0 ? (Y.Permission & PermissionToUpdate.Installieren)>0:null as bool?,
+                            Y.Permission != 0 ? (Y.Permission & PermissionToUpdate.Allowed)>0:null as bool?,
                             Forced =
-                            ( Y.Permission & PermissionToUpdate.Zwingend)>0? 
-                                (Y.Permission & PermissionToUpdate.Installieren) > 0 
+                            ( Y.Permission & PermissionToUpdate.Forced)>0? 
+                                (Y.Permission & PermissionToUpdate.Allowed) > 0 
                                 :null as bool?
                         }).Distinct()
                         .ToDictionary(Y => Y.BaseUpdateID.ToString(), Y => 
@@ -196,10 +196,10 @@ namespace Priletra.update.web.Controllers
                             Y.BaseUpdateID,
                             
                             Allowed = 
-                                Y.Permission != 0 ? (Y.Permission & PermissionToUpdate.Installieren)>0:null as bool?,
+                                Y.Permission != 0 ? (Y.Permission & PermissionToUpdate.Allowed)>0:null as bool?,
                             Forced =
-                                ( Y.Permission & PermissionToUpdate.Zwingend)>0? 
-                                (Y.Permission & PermissionToUpdate.Installieren) > 0 
+                                ( Y.Permission & PermissionToUpdate.Forced)>0? 
+                                (Y.Permission & PermissionToUpdate.Allowed) > 0 
                                 :null as bool?
                         }).Distinct()
                         .ToDictionary(Y => Y.BaseUpdateID.ToString(), Y => 
@@ -210,7 +210,7 @@ namespace Priletra.update.web.Controllers
                 {
                     Updates = Updates,
                     Gruppen = Groups,
-                    Berechtigungen = Json.Encode(Berechtigungen)
+                    Berechtigungen = System.Web.Helpers.Json.Encode(Berechtigungen)
 						
                 });
             }

@@ -12,7 +12,7 @@ namespace Priletra.update.service.Model
         public UpdateQuery() { }
         public UpdateQuery(Priletra.update.data.Models.UpdateQuery.StdQueries StdQuery)
         {
-            Modus = Priletra.update.data.Models.UpdateQuery.QueryModus.Standard;
+            Modus = Priletra.update.data.Models.UpdateQuery.QueryModus.StdQuery;
             Query = Convert.ToInt32(StdQuery).ToString();
         }
 

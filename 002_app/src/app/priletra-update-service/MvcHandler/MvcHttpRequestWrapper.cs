@@ -27,15 +27,12 @@ namespace Priletra.update.service.MvcHandler {
                 }
             }
 
-            var BrowserCapsFactory = new BrowserCapabilitiesFactory();
             var Caps = new HttpBrowserCapabilities();
             var CapsHashtable = new Hashtable(180, StringComparer.OrdinalIgnoreCase) {
                 { string.Empty, UserAgent }
             };
 
             Caps.Capabilities = CapsHashtable;
-            BrowserCapsFactory.ConfigureBrowserCapabilities(Headers, Caps);
-            BrowserCapsFactory.ConfigureCustomCapabilities(Headers, Caps);
 
             Browser = new HttpBrowserCapabilitiesWrapper(Caps);
         }

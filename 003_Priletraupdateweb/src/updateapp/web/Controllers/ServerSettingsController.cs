@@ -33,13 +33,13 @@ namespace Priletra.update.web.Controllers
 
             using (var Ctx = Context.NewContext())
             {
-                WebServer=Ctx.Configs.Where(X => X.ConfigKey == data.Models.Config.Configurations.WebServer).Select(X => X.ConfigValue).FirstOrDefault();
+                WebServer=Ctx.Configs.Where(X => X.ConfigKey == data.Models.Config.Configurations.WebServerAddress).Select(X => X.ConfigValue).FirstOrDefault();
                 ViewData["WebServer"] = WebServer;
-                CachePfad = Ctx.Configs.Where(X => X.ConfigKey == data.Models.Config.Configurations.CachingPath).Select(X => X.ConfigValue).DefaultIfEmpty(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Seltania GmbH\\Priletra.update")).FirstOrDefault();
+                CachePfad = Ctx.Configs.Where(X => X.ConfigKey == data.Models.Config.Configurations.CachePfad).Select(X => X.ConfigValue).DefaultIfEmpty(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Seltania GmbH\\Priletra.update")).FirstOrDefault();
                 ViewData["CachePfad"] = CachePfad;
-                UpdateServer = Ctx.Configs.Where(X => X.ConfigKey == data.Models.Config.Configurations.UpdateServer).Select(X => X.ConfigValue).FirstOrDefault();
+                UpdateServer = Ctx.Configs.Where(X => X.ConfigKey == data.Models.Config.Configurations.UpdateServerAddress).Select(X => X.ConfigValue).FirstOrDefault();
                 ViewData["UpdateServer"] = UpdateServer;
-                AuthenticationRole=Ctx.Configs.Where(X => X.ConfigKey == data.Models.Config.Configurations.ADRole).Select(X => X.ConfigValue).FirstOrDefault();
+                AuthenticationRole=Ctx.Configs.Where(X => X.ConfigKey == data.Models.Config.Configurations.AuthenticationRole).Select(X => X.ConfigValue).FirstOrDefault();
                 ViewData["AuthenticationRole"] = AuthenticationRole;
 
             }

@@ -24,7 +24,7 @@ namespace Priletra.update.web.Controllers
 
             using (var ctx = Context.NewContext())
             {
-                var cachePath = ctx.Configs.Where(X => X.ConfigKey == data.Models.Config.Configurations.CachingPath).Select(X => X.ConfigValue)
+                var cachePath = ctx.Configs.Where(X => X.ConfigKey == data.Models.Config.Configurations.CachePfad).Select(X => X.ConfigValue)
                     .DefaultIfEmpty(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Seltania GmbH\\Priletra.update"))
                     .FirstOrDefault();
                 var dirSep = cachePath?.ToCharArray() ?? new char[0];

@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Priletra.update.data;
 using Priletra.update.data.Models;
 using Priletra.update.service.Model;
-using RazorEngine.Compilation.ImpromptuInterface;
 using RazorEngine.Templating;
 using System;
 using System.Collections.Generic;
@@ -33,10 +32,10 @@ namespace Priletra.update.service.Controller
         {
             using (var db = Context.NewContext())
             {
-                var NewAddress = db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.WEBSERVER);
+                var NewAddress = db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.WebServerAddress);
                 if (NewAddress == null)
                 {
-                    NewAddress = new Config() { ConfigKey = Config.Configurations.WEBSERVER, ConfigValue = Address };
+                    NewAddress = new Config() { ConfigKey = Config.Configurations.WebServerAddress, ConfigValue = Address };
                     db.Configs.Add(NewAddress);
                 }
                 else
@@ -58,10 +57,10 @@ namespace Priletra.update.service.Controller
         {
             using (var db = Context.NewContext())
             {
-                var NewAddress = db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.UPDATESERVER);
+                var NewAddress = db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.UpdateServerAddress);
                 if (NewAddress == null)
                 {
-                    NewAddress = new Config() { ConfigKey = Config.Configurations.UPDATESERVER, ConfigValue = Address };
+                    NewAddress = new Config() { ConfigKey = Config.Configurations.UpdateServerAddress, ConfigValue = Address };
                     db.Configs.Add(NewAddress);
                 }
                 else
@@ -87,10 +86,10 @@ namespace Priletra.update.service.Controller
                 WebServerConfiguration.WindowsAuthenticationRole = Role;
                 using (var Db = Context.NewContext())
                 {
-                    var Role2 = Db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.LOGINROLE);
+                    var Role2 = Db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.AuthenticationRole);
                     if (Role2 == null)
                     {
-                        Role2 = new Config() { ConfigKey = Config.Configurations.LOGINROLE, ConfigValue = WebServerConfiguration.WindowsAuthenticationRole };
+                        Role2 = new Config() { ConfigKey = Config.Configurations.AuthenticationRole, ConfigValue = WebServerConfiguration.WindowsAuthenticationRole };
                         Db.Configs.Add(Role2);
                     }
                     else
@@ -129,10 +128,10 @@ namespace Priletra.update.service.Controller
                     if (Principal.FindByIdentity(new PrincipalContext(ContextType.Domain), NewRolle) != null)
                     {
                         WebServerConfiguration.WindowsAuthenticationRole = NewRolle;
-                        var Role2 = db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.LOGINROLE);
+                        var Role2 = db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.AuthenticationRole);
                         if (Role2 == null)
                         {
-                            Role2 = new Config() { ConfigKey = Config.Configurations.LOGINROLE, ConfigValue = WebServerConfiguration.WindowsAuthenticationRole };
+                            Role2 = new Config() { ConfigKey = Config.Configurations.AuthenticationRole, ConfigValue = WebServerConfiguration.WindowsAuthenticationRole };
                             db.Configs.Add(Role2);
                         }
                         else
@@ -141,12 +140,12 @@ namespace Priletra.update.service.Controller
                         }
                     }
                 }
-                else if (db.Configs.Any(X => X.ConfigKey == Config.Configurations.LOGINROLE))
+                else if (db.Configs.Any(X => X.ConfigKey == Config.Configurations.AuthenticationRole))
                 {
-                    db.Configs.Remove(db.Configs.Single(X => X.ConfigKey == Config.Configurations.LOGINROLE));
+                    db.Configs.Remove(db.Configs.Single(X => X.ConfigKey == Config.Configurations.AuthenticationRole));
                     WebServerConfiguration.WindowsAuthenticationRole = null;
                 }
-                path = db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.PATH);
+                path = db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.CachePfad);
                 if (string.IsNullOrWhiteSpace(Settings.Path))
                 {
                     Settings.Path = path?.ConfigValue ?? Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
@@ -164,17 +163,17 @@ namespace Priletra.update.service.Controller
                 }
                 if (path == null)
                 {
-                    path = new Config() { ConfigKey = Config.Configurations.PATH, ConfigValue = Settings.Path };
+                    path = new Config() { ConfigKey = Config.Configurations.CachePfad, ConfigValue = Settings.Path };
                     db.Configs.Add(path);
                 }
                 else if (path.ConfigValue != Settings.Path)
                 {
                     path.ConfigValue = Settings.Path;
                 }
-                var NewAddress = db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.UPDATESERVER);
+                var NewAddress = db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.UpdateServerAddress);
                 if (NewAddress == null)
                 {
-                    NewAddress = new Config() { ConfigKey = Config.Configurations.UPDATESERVER, ConfigValue = Settings.UpdateServer };
+                    NewAddress = new Config() { ConfigKey = Config.Configurations.UpdateServerAddress, ConfigValue = Settings.UpdateServer };
                     db.Configs.Add(NewAddress);
                     NewUpdateServer = true;
                     RestartServer = ((WebServerConfiguration.ServerAddress == UpdateServerConfiguration.ServerAddress && Settings.WebServer != Settings.UpdateServer) ||
@@ -200,10 +199,10 @@ namespace Priletra.update.service.Controller
                         UpdateService.AddSSL(Settings.UpdateServer, Settings.Fingerabdruck);
                     }
                 }
-                var NewAddress2 = db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.WEBSERVER);
+                var NewAddress2 = db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.WebServerAddress);
                 if (NewAddress2 == null)
                 {
-                    NewAddress2 = new Config() { ConfigKey = Config.Configurations.WEBSERVER, ConfigValue = Settings.WebServer };
+                    NewAddress2 = new Config() { ConfigKey = Config.Configurations.WebServerAddress, ConfigValue = Settings.WebServer };
                     db.Configs.Add(NewAddress2);
                     RestartServer = true;
                     if (Settings.WebServer != Settings.UpdateServer && !String.IsNullOrWhiteSpace(Settings.Fingerabdruck) && Settings.WebServer.StartsWith("https"))
@@ -294,7 +293,7 @@ namespace Priletra.update.service.Controller
             string url;
             using (var ctx = Context.NewContext())
             {
-                url = ctx.Configs.Where(X => X.ConfigKey == Config.Configurations.UPDATESERVER).
+                url = ctx.Configs.Where(X => X.ConfigKey == Config.Configurations.UpdateServerAddress).
                     Select(X => X.ConfigValue).FirstOrDefault()?.Replace("*", Dns.GetHostName()).Replace("+", Dns.GetHostName());                    
             }
             var RegKeyString = @"Windows Registry Editor Version 5.00

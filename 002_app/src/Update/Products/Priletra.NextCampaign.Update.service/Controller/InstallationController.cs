@@ -33,7 +33,7 @@ namespace Priletra.update.service.Controller
 {
     public class InstallationController : ApiController
     {
-        private string InternalUpdateServerUrl => "https://updates.vendor.example/installation";
+        private string InternalUpdateServerUrl => System.Configuration.ConfigurationManager.AppSettings["InternalUpdateServerUrl"] ?? "https://updates.vendor.example/installation";
         private string GetUpdateEntriesUrl => InternalUpdateServerUrl + "/GetUpdateEntries/";
         internal static ILog Log = LogManager.GetLogger("InstallationController");
 
@@ -111,7 +111,7 @@ namespace Priletra.update.service.Controller
                                 StandardPermission = db.UpdatePermissions
                                                         .Where(X => X.BaseUpdateID == null && X.GroupSID == "")
                                                         .Select(X => X.Permission)
-                                                        .DefaultIfEmpty(PermissionToUpdate.Downloadable)
+                                                        .DefaultIfEmpty(PermissionToUpdate.Allowed)
                                                         .FirstOrDefault(),
                             };
 
@@ -128,7 +128,7 @@ namespace Priletra.update.service.Controller
                                         ? db.UpdatePermissions
                                             .Where(Y => Y.BaseUpdateID == null && Y.GroupSID == X.GroupSID && (int)Y.Permission != 0)
                                             .Select(Y => Y.Permission)
-                                            .DefaultIfEmpty(PermissionToUpdate.Nothing)
+                                            .DefaultIfEmpty(PermissionToUpdate.Std)
                                             .FirstOrDefault()
                                         : X.Permission
                                 })
@@ -141,17 +141,18 @@ namespace Priletra.update.service.Controller
                                         ? db.UpdatePermissions
                                             .Where(Y => Y.BaseUpdateID != null && Y.BaseUpdateID.Value == X.BaseUpdateID && Y.GroupSID == "" && (int)Y.Permission != 0)
                                             .Select(Y => Y.Permission)
-                                            .DefaultIfEmpty(PermissionToUpdate.Nothing)
+                                            .DefaultIfEmpty(PermissionToUpdate.Std)
                                             .FirstOrDefault()
                                         : X.Permission
                                 })
+                                .AsEnumerable()
                                 .GroupBy(X => X.BaseUpdateID)
                                 .ToDictionary(G => G.Key, G =>
                                     G
-                                        .OrderByDescending(X => X.Permission & PermissionToUpdate.ForceInstallation)
+                                        .OrderByDescending(X => X.Permission & PermissionToUpdate.Forced)
                                         .ThenByDescending(X => X.IstGruppenBerechtigung)
                                         .ThenByDescending(X => (int)X.Permission & 3)
-                                        .Select(X => X.Permission == PermissionToUpdate.Nothing ? permissionQuery.StandardPermission : X.Permission)
+                                        .Select(X => X.Permission == PermissionToUpdate.Std ? permissionQuery.StandardPermission : X.Permission)
                                         .DefaultIfEmpty(permissionQuery.StandardPermission)
                                         .FirstOrDefault());
 
@@ -207,12 +208,12 @@ namespace Priletra.update.service.Controller
                                     db.SaveChanges();
                                 }
 
-                                if ((permission & PermissionToUpdate.Downloadable) > 0)
+                                if ((permission & PermissionToUpdate.Allowed) > 0)
                                 {
                                     if (((int)Update.UpdateMode <= Mode) ||
-                                        ((permission & PermissionToUpdate.ForceInstallation) > 0))
+                                        ((permission & PermissionToUpdate.Forced) > 0))
                                     {
-                                        if ((permission & PermissionToUpdate.ForceInstallation) > 0) Update.UpdateMode = UpdateEntry.AutoUpdateMode.Force;
+                                        if ((permission & PermissionToUpdate.Forced) > 0) Update.UpdateMode = UpdateEntry.AutoUpdateMode.Force;
 
                                         Update.URL = downloadBaseUrl +
                                                        string.Format("?ID={0}&Ext={1}",
@@ -260,8 +261,8 @@ namespace Priletra.update.service.Controller
         {
             var answer = new List<Model.UpdateQuery>()
             {
-                new Model.UpdateQuery(UpdateQuery.StdQueries.ServerName) {ID = -1},
-                new Model.UpdateQuery(UpdateQuery.StdQueries.WorkstationGroupSID) {ID = -2}
+                new Model.UpdateQuery(UpdateQuery.StdQueries.SID) {ID = -1},
+                new Model.UpdateQuery(UpdateQuery.StdQueries.ComputerNameIntern) {ID = -2}
             };
 
             using (var db = Context.NewContext())
@@ -279,7 +280,7 @@ namespace Priletra.update.service.Controller
 
                 foreach (var element in db.UpdateQueries.ToArray())
                 {
-                    if (element.Modus == UpdateQuery.QueryModus.Windows ||
+                    if (element.Modus == UpdateQuery.QueryModus.RegQuery ||
                         System.Convert.ToInt32(element.Query) >= 0)
                     {
                         answer.Add(new Model.UpdateQuery()
@@ -407,7 +408,7 @@ namespace Priletra.update.service.Controller
                                 StandardPermission = db.UpdatePermissions
                                                         .Where(X => X.BaseUpdateID == null && X.GroupSID == "")
                                                         .Select(X => X.Permission)
-                                                        .DefaultIfEmpty(PermissionToUpdate.Downloadable)
+                                                        .DefaultIfEmpty(PermissionToUpdate.Allowed)
                                                         .FirstOrDefault(),
                             };
 
@@ -424,7 +425,7 @@ namespace Priletra.update.service.Controller
                                         ? db.UpdatePermissions
                                             .Where(Y => Y.BaseUpdateID == null && Y.GroupSID == X.GroupSID && (int)Y.Permission != 0)
                                             .Select(Y => Y.Permission)
-                                            .DefaultIfEmpty(PermissionToUpdate.Nothing)
+                                            .DefaultIfEmpty(PermissionToUpdate.Std)
                                             .FirstOrDefault()
                                         : X.Permission
                                 })
@@ -437,17 +438,18 @@ namespace Priletra.update.service.Controller
                                         ? db.UpdatePermissions
                                             .Where(Y => Y.BaseUpdateID != null && Y.BaseUpdateID.Value == X.BaseUpdateID && Y.GroupSID == "" && (int)Y.Permission != 0)
                                             .Select(Y => Y.Permission)
-                                            .DefaultIfEmpty(PermissionToUpdate.Nothing)
+                                            .DefaultIfEmpty(PermissionToUpdate.Std)
                                             .FirstOrDefault()
                                         : X.Permission
                                 })
+                                .AsEnumerable()
                                 .GroupBy(X => X.BaseUpdateID)
                                 .ToDictionary(G => G.Key, G =>
                                     G
-                                        .OrderByDescending(X => X.Permission & PermissionToUpdate.ForceInstallation)
+                                        .OrderByDescending(X => X.Permission & PermissionToUpdate.Forced)
                                         .ThenByDescending(X => X.IstGruppenBerechtigung)
                                         .ThenByDescending(X => (int)X.Permission & 3)
-                                        .Select(X => X.Permission == PermissionToUpdate.Nothing ? permissionQuery.StandardPermission : X.Permission)
+                                        .Select(X => X.Permission == PermissionToUpdate.Std ? permissionQuery.StandardPermission : X.Permission)
                                         .DefaultIfEmpty(permissionQuery.StandardPermission)
                                         .FirstOrDefault());
 
@@ -503,12 +505,12 @@ namespace Priletra.update.service.Controller
                                     await db.SaveChangesAsync();
                                 }
 
-                                if ((permission & PermissionToUpdate.Downloadable) > 0)
+                                if ((permission & PermissionToUpdate.Allowed) > 0)
                                 {
                                     if ((Update.UpdateMode <= Mode) ||
-                                        ((permission & PermissionToUpdate.ForceInstallation) > 0))
+                                        ((permission & PermissionToUpdate.Forced) > 0))
                                     {
-                                        if ((permission & PermissionToUpdate.ForceInstallation) > 0) Update.UpdateMode = UpdateEntry.AutoUpdateMode.Force;
+                                        if ((permission & PermissionToUpdate.Forced) > 0) Update.UpdateMode = UpdateEntry.AutoUpdateMode.Force;
 
                                         Update.URL = downloadBaseUrl +
                                                        string.Format("?ID={0}&Ext={1}",
@@ -701,7 +703,7 @@ namespace Priletra.update.service.Controller
 
                     var File = Update == null ? null : db.UpdateCache.FirstOrDefault(X => X.UpdateID == Update.ID);
 
-                    var CachePath = db.Configs.Where(X => X.ConfigKey == Config.ConfigKeys.CachePath).Select(X => X.ConfigValue).FirstOrDefault();
+                    var CachePath = db.Configs.Where(X => X.ConfigKey == Config.Configurations.CachePfad).Select(X => X.ConfigValue).FirstOrDefault();
 
                     if (File != null && File.IsDownloaded)
                     {
@@ -855,7 +857,7 @@ namespace Priletra.update.service.Controller
 
                     var File = db.UpdateCache.FirstOrDefault(X => X.UpdateID == ID);
 
-                    var CachePath = db.Configs.Where(X => X.ConfigKey == Config.ConfigKeys.CachePath).Select(X => X.ConfigValue).FirstOrDefault();
+                    var CachePath = db.Configs.Where(X => X.ConfigKey == Config.Configurations.CachePfad).Select(X => X.ConfigValue).FirstOrDefault();
 
                     if (File != null && File.IsDownloaded)
                     {

@@ -1,0 +1,8 @@
+using System.Web;
+
+namespace Priletra.update.web
+{
+    public class MvcApplication : HttpApplication
+    {
+    }
+}

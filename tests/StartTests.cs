@@ -1,0 +1,54 @@
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
+using Priletra.update.data;
+using Priletra.update.data.Models;
+using Xunit;
+using static Priletra.update.tests.ServiceFixture;
+
+namespace Priletra.update.tests
+{
+    [Collection("Service")]
+    public class StartTests
+    {
+        [Fact]
+        public void ConsoleStartAnswersAnonymousClient()
+        {
+            var Response = Send(HttpMethod.Get, "GetAllowedWorkstationProperties");
+
+            Assert.Equal(HttpStatusCode.OK, Response.StatusCode);
+            var Queries = (JArray)Json(Response);
+            Assert.Equal(new[] { "-1", "-2" }, Queries.Take(2).Select(X => (string)Field(X, "Query")));
+            Assert.Equal(Enumerable.Range(0, 13).Select(X => X.ToString()), Queries.Skip(2).Select(X => (string)Field(X, "Query")));
+        }
+
+        [Fact]
+        public void AdminActionsNeedDirectoryUserInRole()
+        {
+            var Anonymous = Send(HttpMethod.Get, "App/Index");
+            Assert.Equal(HttpStatusCode.Unauthorized, Anonymous.StatusCode);
+            Assert.Contains("Basic", Anonymous.Headers.WwwAuthenticate.ToString());
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Get, "App/Index", User: "admin", Password: "falsch").StatusCode);
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Get, "App/Index", User: "admin").StatusCode);
+        }
+
+        [Fact]
+        public void DatabaseKeepsConfigAcrossContexts()
+        {
+            using (var Db = Context.NewContext())
+            {
+                Assert.Equal(0, Db.Values.Count());
+                Db.Values.Add(new Value { Name = "Probe" });
+                Db.SaveChanges();
+            }
+            using (var Db = Context.NewContext())
+            {
+                Assert.Equal("Probe", Db.Values.Single().Name);
+                Assert.True(Db.Configs.Any(X => X.ConfigKey == Config.Configurations.CachePfad));
+                Db.Values.RemoveRange(Db.Values);
+                Db.SaveChanges();
+            }
+        }
+    }
+}

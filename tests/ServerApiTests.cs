@@ -20,8 +20,10 @@ namespace Priletra.update.tests
             this.Fixture = Fixture;
         }
 
+        /// <summary>Neustarts laufen 500 ms verzögert an: erst danach auf den neuen Stand warten</summary>
         private static void WaitFor(Func<HttpStatusCode> Status, HttpStatusCode Expected)
         {
+            Thread.Sleep(1500);
             for (var I = 0; I < 120 && Status() != Expected; I++)
             {
                 Thread.Sleep(250);

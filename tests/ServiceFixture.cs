@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -95,7 +96,7 @@ namespace Priletra.update.tests
         public static JArray GetUpdateEntries(string Sid, string Name, int Mode = 3, string Server = Address, string Action = "Installation/GetUpdateEntries")
         {
             var Queries = (JArray)Json(Send(HttpMethod.Get, "GetAllowedWorkstationProperties", Server: Server));
-            var ComputerName = (int)Field(Queries.First(X => (string)Field(X, "Query") == "1"), "ID");
+            var ComputerName = (int)Field(Queries.Children().First(X => (string)Field(X, "Query") == "1"), "ID");
             var Answers = new[] { new { Id = -1, Info = Sid }, new { Id = -2, Info = Name }, new { Id = ComputerName, Info = Name } };
             var Response = Send(HttpMethod.Post, $"{Action}?Mode={Mode}&Product[0]=Priletra.life&Version[0]=17.0.0.0&Product[1]=Priletra.addin&Version[1]=2.0.0.0", Answers, Server: Server);
             Assert.Equal(HttpStatusCode.OK, Response.StatusCode);

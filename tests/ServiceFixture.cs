@@ -27,11 +27,14 @@ namespace Priletra.update.tests
         public const string Ws02Sid = DomainSid + "-1107";
         public const string VertriebSid = DomainSid + "-1103";
         public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
-        public static readonly string DatabasePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Seltania GmbH\\Priletra.update") + "\\Priletra.update.data.sdf";
+        private static readonly string DatabaseFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Seltania GmbH\\Priletra.update");
+        private static readonly string DatabasePath = DatabaseFolder + "\\Priletra.update.data.sdf";
         public readonly string CachePath = Path.Combine(Path.GetTempPath(), "priletra-cache-" + Guid.NewGuid().ToString("N"));
         public readonly string NetshFile = Path.Combine(Path.GetTempPath(), "priletra-netsh-" + Guid.NewGuid().ToString("N"));
         private readonly Process UpdateServer;
         private readonly Process Service;
+
+        private readonly bool DatabaseFolderExisted = Directory.Exists(DatabaseFolder);
 
         public ServiceFixture()
         {
@@ -39,6 +42,8 @@ namespace Priletra.update.tests
             {
                 File.Move(DatabasePath, DatabasePath + ".bak");
             }
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(Root, "stubs", "netsh") + ":" + Environment.GetEnvironmentVariable("PATH"));
+            Environment.SetEnvironmentVariable("NETSH_SSLCERT_FILE", NetshFile);
             UpdateServer = Start("python3", $"\"{Path.Combine(Root, "stubs", "UpdateServer", "updateserver.py")}\" --port 6070", Root);
             var ServiceFolder = Path.Combine(Root, "002_app", "bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48");
             Service = Start("mono", "Priletra.update.service.exe --console", ServiceFolder);
@@ -51,18 +56,19 @@ namespace Priletra.update.tests
 
         private Process Start(string FileName, string Arguments, string Folder)
         {
-            var Info = new ProcessStartInfo(FileName, Arguments) { WorkingDirectory = Folder, UseShellExecute = false };
-            Info.EnvironmentVariables["PATH"] = Path.Combine(Root, "stubs", "netsh") + ":" + Environment.GetEnvironmentVariable("PATH");
-            Info.EnvironmentVariables["NETSH_SSLCERT_FILE"] = NetshFile;
-            return Process.Start(Info);
+            return Process.Start(new ProcessStartInfo(FileName, Arguments) { WorkingDirectory = Folder, UseShellExecute = false });
         }
 
         /// <summary>Sendet eine Anfrage wie ein Client; mit User als Verzeichnisbenutzer (Basic)</summary>
-        public static HttpResponseMessage Send(HttpMethod Method, string Path, object Body = null, string User = null, string Password = null, string Server = Address, string Content = null)
+        public static HttpResponseMessage Send(HttpMethod Method, string Path, object Body = null, string User = null, string Password = null, string Server = Address, string Content = null, string Accept = null)
         {
             using (var Client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) })
             {
                 var Request = new HttpRequestMessage(Method, Server + Path);
+                if (Accept != null)
+                {
+                    Request.Headers.Add("Accept", Accept);
+                }
                 if (User != null)
                 {
                     Password = Password ?? (User == "admin" ? "Admin123!" : "Anwender123!");
@@ -117,6 +123,10 @@ namespace Priletra.update.tests
             if (File.Exists(DatabasePath + ".bak"))
             {
                 File.Move(DatabasePath + ".bak", DatabasePath);
+            }
+            if (!DatabaseFolderExisted)
+            {
+                Directory.Delete(DatabaseFolder);
             }
             File.Delete(NetshFile);
             if (Directory.Exists(CachePath))

@@ -64,6 +64,9 @@ namespace Priletra.update.tests
                 Assert.Equal(90, (int)Field(Entry(Ws02, 1702), "UpdateMode"));
                 Assert.Null(Entry(Ws02, 2301));
                 Assert.NotNull(Entry(GetUpdateEntries(Ws02Sid, "WS02"), 2301));
+
+                Assert.False((bool)Json(Send(HttpMethod.Put, "Permission/StdPermission?Sid=", User: "admin")));
+                Assert.Empty(GetUpdateEntries(Ws01Sid, "WS01"));
             }
             finally
             {

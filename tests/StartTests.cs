@@ -38,6 +38,8 @@ namespace Priletra.update.tests
         {
             using (var Db = Context.NewContext())
             {
+                var Tables = Db.Database.SqlQuery<string>("SELECT name FROM sqlite_master WHERE type = 'table'").ToArray();
+                Assert.Subset(new System.Collections.Generic.HashSet<string>(Tables), new System.Collections.Generic.HashSet<string> { "Configs", "Updates", "UpdateCache", "UpdateQueries", "UpdatePermissions", "Workstations", "WorkstationInfos", "Values" });
                 Assert.Equal(0, Db.Values.Count());
                 Db.Values.Add(new Value { Name = "Probe" });
                 Db.SaveChanges();

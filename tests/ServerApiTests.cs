@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -59,12 +60,15 @@ namespace Priletra.update.tests
             {
                 WaitFor(() => Send(HttpMethod.Get, "GetAllowedWorkstationProperties", Server: UpdateAddress).StatusCode, HttpStatusCode.OK);
                 Assert.Equal(new[] { 1702, 2301 }, GetUpdateEntries(Ws01Sid, "WS01", Server: UpdateAddress, Action: "GetUpdateEntries").Select(X => (int)Field(X, "ID")).OrderBy(X => X));
+                Send(HttpMethod.Post, "ServerApi/RestartWebServer", "http://*:6060/");
+                WaitFor(() => Page(Address), HttpStatusCode.OK);
             }
             finally
             {
                 Send(HttpMethod.Post, "ServerApi/RestartUpdateServer", "http://*:6060/");
             }
             WaitFor(() => Send(HttpMethod.Get, "GetAllowedWorkstationProperties", Server: UpdateAddress).StatusCode, HttpStatusCode.ServiceUnavailable);
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Get, "GetAllowedWorkstationProperties").StatusCode);
         }
 
         [Fact]
@@ -95,7 +99,10 @@ namespace Priletra.update.tests
         [Fact]
         public void UpdateSettingsAppliesAddressesRoleAndSslBinding()
         {
-            const string Thumbprint = "0123456789abcdef0123456789abcdef01234567";
+            var Store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+            Store.Open(OpenFlags.ReadOnly);
+            var Thumbprint = Store.Certificates.OfType<X509Certificate2>().First(X => X.HasPrivateKey).Thumbprint.ToLowerInvariant();
+            Store.Close();
             var CachePath = Path.Combine(Fixture.CachePath, "neu");
             Assert.Equal(HttpStatusCode.InternalServerError, Send(HttpMethod.Post, "ServerApi/UpdateSettings", new { UpdateServer = "https://*:6443/", WebServer = "http://*:6060/" }).StatusCode);
 
@@ -111,11 +118,17 @@ namespace Priletra.update.tests
             Assert.True((bool)Secure["WebServerRestarted"]);
             Assert.Equal("https://*:6443/", (string)Secure["UpdateServer"]);
             Assert.Contains(Thumbprint, File.ReadAllText(Fixture.NetshFile));
+            WaitFor(() => Send(HttpMethod.Get, "GetAllowedWorkstationProperties", Server: "https://localhost:6443/").StatusCode, HttpStatusCode.OK);
+            Assert.NotEmpty((JArray)Json(Send(HttpMethod.Get, "GetAllowedWorkstationProperties", Server: "https://localhost:6443/")));
 
             var Back = UpdateSettings(new { AdminRoll = "", UpdateServer = "http://*:6060/", WebServer = "http://*:6060/", Path = Fixture.CachePath });
             Assert.Null((string)Back["AdminRoll"]);
             Assert.Equal("http://*:6060/", (string)Back["UpdateServer"]);
             Assert.DoesNotContain(Thumbprint, File.ReadAllText(Fixture.NetshFile));
+            foreach (var Extension in new[] { ".cer", ".pvk" })
+            {
+                File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "httplistener", "6443" + Extension));
+            }
         }
 
         [Fact]

@@ -59,10 +59,10 @@ namespace Priletra.update.tests
             return Process.Start(new ProcessStartInfo(FileName, Arguments) { WorkingDirectory = Folder, UseShellExecute = false });
         }
 
-        /// <summary>Sendet eine Anfrage wie ein Client; mit User als Verzeichnisbenutzer (Basic)</summary>
+        /// <summary>Sendet eine Anfrage wie ein Client; mit User als Verzeichnisbenutzer (Basic); https nimmt das selbst erstellte Zertifikat an</summary>
         public static HttpResponseMessage Send(HttpMethod Method, string Path, object Body = null, string User = null, string Password = null, string Server = Address, string Content = null, string Accept = null)
         {
-            using (var Client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) })
+            using (var Client = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator }) { Timeout = TimeSpan.FromSeconds(60) })
             {
                 var Request = new HttpRequestMessage(Method, Server + Path);
                 if (Accept != null)

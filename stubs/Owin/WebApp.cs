@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using Owin;
 
@@ -18,10 +20,51 @@ namespace Microsoft.Owin.Hosting
             var Builder = new AppBuilder();
             Builder.Properties["System.Net.HttpListener"] = Listener;
             typeof(TStartup).GetMethod("Configuration", new[] { typeof(IAppBuilder) }).Invoke(Activator.CreateInstance<TStartup>(), new object[] { Builder });
+            if (Url.StartsWith("https:", StringComparison.OrdinalIgnoreCase))
+            {
+                UseSslBinding(new Uri(Url.Replace("*", "localhost").Replace("+", "localhost")).Port);
+            }
             Listener.Start();
             var Server = new ListenerServer(Listener, Builder.Middlewares);
             Task.Run(Server.Accept);
             return Server;
+        }
+
+        /// <summary>
+        /// Stands in for http.sys serving the port with the certificate that netsh bound to it: Mono's HttpListener
+        /// takes it from ApplicationData/.mono/httplistener/{port}.cer and {port}.pvk
+        /// </summary>
+        private static void UseSslBinding(int Port)
+        {
+            var BindingFile = Environment.GetEnvironmentVariable("NETSH_SSLCERT_FILE") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".netsh-sslcert");
+            var Binding = File.Exists(BindingFile) ? File.ReadAllLines(BindingFile).Select(X => X.Split(' ')).FirstOrDefault(X => X.Length > 1 && X[0].EndsWith(":" + Port)) : null;
+            if (Binding == null)
+            {
+                return;
+            }
+
+            var Store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+            Store.Open(OpenFlags.ReadOnly);
+            var Certificate = Store.Certificates.Find(X509FindType.FindByThumbprint, Binding[1], false).OfType<X509Certificate2>().FirstOrDefault();
+            Store.Close();
+            if (Certificate == null)
+            {
+                return;
+            }
+
+            var Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "httplistener");
+            Directory.CreateDirectory(Folder);
+            File.WriteAllBytes(Path.Combine(Folder, Port + ".cer"), Certificate.RawData);
+            var Key = ((RSACryptoServiceProvider)Certificate.PrivateKey).ExportCspBlob(true);
+            using (var Writer = new BinaryWriter(File.Create(Path.Combine(Folder, Port + ".pvk"))))
+            {
+                foreach (var Value in new uint[] { 0xb0b5f11e, 0, 1, 0, 0, (uint)Key.Length })
+                {
+                    Writer.Write(Value);
+                }
+
+                Writer.Write(Key);
+            }
         }
     }
 

@@ -16,6 +16,7 @@ namespace Priletra.update.service
             {
                 if (WebServerConfiguration.NoService)
                 {
+                    WebServerConfiguration.Running = false;
                     Running = false;
                 }
                 else

@@ -27,7 +27,7 @@ namespace Priletra.update.web.Controllers
                 var cachePath = ctx.Configs.Where(X => X.ConfigKey == data.Models.Config.Configurations.CachePfad).Select(X => X.ConfigValue)
                     .DefaultIfEmpty(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Seltania GmbH\\Priletra.update"))
                     .FirstOrDefault();
-                var dirSep = cachePath?.ToCharArray() ?? new char[0];
+                var dirSep = new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar };
                 var updates = new List<UpdateCacheEntry>();
                 foreach (var upate in ctx.UpdateCache.Include("Update").Where(X => X.IsDownloaded).ToArray())
                 {
@@ -43,7 +43,7 @@ namespace Priletra.update.web.Controllers
                             Id = upate.ID,
                             LastAccess = upate.Update.LastAccess,
                             Version = upate.Version,
-                            Dateiname = upate.Filename.TrimStart(dirSep),
+                            Dateiname = cachePath != null && upate.Filename.StartsWith(cachePath) ? upate.Filename.Substring(cachePath.Length).TrimStart(dirSep) : upate.Filename,
                             Größe = new System.IO.FileInfo(upate.Filename).Length,
                         });
                     }

@@ -140,6 +140,8 @@ namespace Priletra.update.tests
 
             Assert.Contains($"\"UpdateServiceAddress\"=\"http://{Dns.GetHostName()}:6060/\"", RegFile);
             Assert.Contains("\"UpdateModus\" = \"Fast\"", RegFile);
+            Assert.Contains("\"UpdateModusFixed\"=dword:00000000", Text(Send(HttpMethod.Get, "ServerApi/RegFile?Id=")));
+            Assert.Contains("\"UpdateModusFixed\"=dword:00000000", Text(Send(HttpMethod.Get, "ServerApi/RegFile/7")));
         }
     }
 }

@@ -1,9 +1,14 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Priletra.update.data;
 using Priletra.update.data.Models;
+using Priletra.update.service;
 using Xunit;
 using static Priletra.update.tests.ServiceFixture;
 
@@ -21,6 +26,30 @@ namespace Priletra.update.tests
             var Queries = (JArray)Json(Response);
             Assert.Equal(new[] { "-1", "-2" }, Queries.Take(2).Select(X => (string)Field(X, "Query")));
             Assert.Equal(Enumerable.Range(0, 13).Select(X => X.ToString()), Queries.Skip(2).Select(X => (string)Field(X, "Query")));
+        }
+
+        [Fact]
+        public void WaitingThreadStopsRightAfterStartAndStartsAgainAfterAStopUnderWay()
+        {
+            var Starts = 0;
+            var Server = new WaitingThread(() =>
+            {
+                Thread.Sleep(1000);
+                Interlocked.Increment(ref Starts);
+                return new MemoryStream();
+            });
+            Assert.True(Task.Run(() =>
+            {
+                Server.StartThread();
+                Server.StopThread();
+                Server.StartThread();
+                var Stop = Task.Run(() => Server.StopThread());
+                Thread.Sleep(300);
+                Server.StartThread();
+                Stop.Wait();
+                Server.StopThread();
+            }).Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal(3, Starts);
         }
 
         [Fact]

@@ -52,7 +52,7 @@ namespace Priletra.update.tests
         {
             GetUpdateEntries(Ws01Sid, "WS01");
             Assert.Equal("Download Finished", (string)Json(Send(HttpMethod.Get, "PreGetUpdate?ID=2301")));
-            Assert.Contains("Priletra.addin_2.3.0.0.msi", Page("UpdateCache/Index"));
+            Assert.Contains($"<td>{Path.Combine("2.3.0.0", "Priletra.addin_2.3.0.0.msi")}</td>", Page("UpdateCache/Index"));
 
             File.Delete(Path.Combine(Fixture.CachePath, "2.3.0.0", "Priletra.addin_2.3.0.0.msi"));
             Assert.DoesNotContain("Priletra.addin_2.3.0.0.msi", Page("UpdateCache/Index"));
@@ -211,7 +211,8 @@ namespace Priletra.update.tests
             var Bundle = Send(HttpMethod.Get, "Content/css");
             Assert.Equal("text/css", Bundle.Content.Headers.ContentType.MediaType);
             Assert.Equal(File.ReadAllText(Path.Combine(Root, "003_Priletraupdateweb", "Content", "site.css")).Trim(), Text(Bundle).Trim());
-            Assert.Equal(Text(Bundle).Trim(), Text(Send(HttpMethod.Get, "Content/site.css")).Trim());
+            Assert.Equal(Text(Bundle).Trim(), Text(Send(HttpMethod.Get, "Content/site.css", User: "admin")).Trim());
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Get, "Priletra.update.service.exe.config").StatusCode);
         }
 
         [Fact]
@@ -222,6 +223,7 @@ namespace Priletra.update.tests
             Assert.Equal("System.FormatException", (string)ServiceFixture.Json(Json)["ExceptionType"]);
             var Xml = Send(HttpMethod.Post, "Query/Query", new { Bezeichnung = "Falsch", Modus = 0, Query = "abc" }, User: "admin", Accept: "application/xml");
             Assert.Contains("<ExceptionType>System.FormatException</ExceptionType>", Text(Xml));
+            Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Post, "Query/Query", User: "admin", Content: "Office").StatusCode);
         }
     }
 }

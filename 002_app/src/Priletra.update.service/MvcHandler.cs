@@ -91,16 +91,15 @@ namespace Priletra.update.service.MvcHandler
             {
                 Value = Value.ToLower();
                 Result = NewType.GetEnumValues()
-                                .OfType<int>()
-                                .Where(X => NewType.GetEnumNames()[X].ToLower() == Value ||
-                                            X.ToString() == Value
+                                .Cast<object>()
+                                .Where(X => NewType.GetEnumName(X).ToLower() == Value ||
+                                            Enum.Format(NewType, X, "d") == Value
                                       )
-                                .Select(V => new Nullable<int>(V))
                                 .FirstOrDefault();
                 return Result != null;
             }
 
-            if (NewType.IsPrimitive)
+            if (NewType.IsPrimitive || NewType == typeof(DateTime) || NewType == typeof(decimal))
             {
                 switch (Type.GetTypeCode(NewType))
                 {
@@ -512,7 +511,11 @@ namespace Priletra.update.service.MvcHandler
                         Log.Debug("Mimetype for svg file corrected to " + MimeType);
                     }
 
-                    if (!string.IsNullOrWhiteSpace(MimeType))
+                    if (!Authorized)
+                    {
+                        Context.Authentication.Challenge("NTLM");
+                    }
+                    else if (!string.IsNullOrWhiteSpace(MimeType))
                     {
                         Context.Response.ContentType = MimeType;
 
@@ -779,7 +782,7 @@ namespace Priletra.update.service.MvcHandler
 
                                                 if (ActionResult is ViewResult View)
                                                 {
-                                                    var FullName = ViewTemplates.Select(X => string.Format(X, controller, action, area)).Where(System.IO.File.Exists).FirstOrDefault();
+                                                    var FullName = ViewTemplates.Select(X => string.Format(X, controller, string.IsNullOrEmpty(View.ViewName) ? action : View.ViewName, area)).Where(System.IO.File.Exists).FirstOrDefault();
                                                     View.ViewData.Add("UpdateServerError", UpdateServerConfiguration.ServerError);
                                                     View.View = new RazorView((ControllerContext)RequestContext, FullName, null, false, new string[] { });
 
@@ -816,6 +819,12 @@ namespace Priletra.update.service.MvcHandler
                                                 {
                                                     WriteObject(Context, ActionResult, sw);
                                                 }
+                                            }
+                                            else
+                                            {
+                                                Context.Response.StatusCode = 404;
+                                                Context.Response.ReasonPhrase = "404.4 - not found";
+                                                await Callback();
                                             }
                                         }
                                         else

@@ -37,15 +37,18 @@ namespace Priletra.update.service
 
         public void StartThread()
         {
-            if (Interlocked.CompareExchange(ref _Status, (int)Status.Waiting, (int)Status.Stopped) == (int)Status.Stopped)
+            using (new WaitAndReleaseOnDispose(WakingSemaphore))
             {
-                while (_Thread?.IsAlive == true) ;
-                _Thread = new Thread(RunningThread);
-                _Thread.Start();
-            }
-            else
-            {
-                Interlocked.CompareExchange(ref _Status, (int)Status.Waiting, (int)Status.Stopping);
+                if (Interlocked.CompareExchange(ref _Status, (int)Status.Waiting, (int)Status.Stopped) == (int)Status.Stopped)
+                {
+                    while (_Thread?.IsAlive == true) ;
+                    _Thread = new Thread(RunningThread);
+                    _Thread.Start();
+                }
+                else
+                {
+                    Interlocked.CompareExchange(ref _Status, (int)Status.Waiting, (int)Status.Stopping);
+                }
             }
         }
 
@@ -117,17 +120,17 @@ namespace Priletra.update.service
 
         public void StopThread()
         {
-            if (Interlocked.CompareExchange(ref _Status, (int)Status.Stopping, (int)Status.Waiting) == (int)Status.Waiting)
+            using (new WaitAndReleaseOnDispose(WakingSemaphore))
             {
-                using (new WaitAndReleaseOnDispose(WakingSemaphore))
+                if (Interlocked.CompareExchange(ref _Status, (int)Status.Stopping, (int)Status.Waiting) == (int)Status.Waiting)
                 {
                     using (new ReleaseAndWaitOnDispose(SleepingSemaphore))
                     {
-                        WakedUpSemaphore.Wait();
                         while (_Status == (int)Status.Stopping)
                         {
                             _Thread.Join(500);
                         }
+                        WakedUpSemaphore.Wait();
                         WakedUpSemaphore.Release();
                     }
                 }

@@ -125,7 +125,7 @@ namespace Priletra.update.service.MvcHandler
 
         Type lobjArrItemType = (ObjType != null && ObjType.IsGenericType) ? ObjType.GenericTypeArguments[0] : null;
 
-        if (Obj is System.Collections.Generic.IEnumerable<object> objEnum)
+        if (Obj is System.Collections.IEnumerable objEnum)
         {
           foreach (object oV in objEnum)
           {

@@ -13,7 +13,7 @@ namespace Priletra.update.service.MvcHandler {
 
         public object this[object Key] {
             get {
-                if (Key is string key) return _Context.Environment[key];
+                if (Key is string key && _Context.Environment.TryGetValue(key, out var Value)) return Value;
                 return null;
             }
             set {

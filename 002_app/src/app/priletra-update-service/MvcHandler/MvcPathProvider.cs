@@ -49,7 +49,7 @@ namespace Priletra.update.service.MvcHandler {
         private class MvcPathFile : VirtualFile {
             public MvcPathFile(string VirtualPath) : base(VirtualPath) { }
             public override Stream Open() {
-                return new FileStream(ToLocal(this.VirtualPath), FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                return new FileStream(ToLocal(this.VirtualPath), FileMode.Open, FileAccess.Read, FileShare.Read);
             }
         }
 

@@ -34,19 +34,23 @@ namespace Priletra.update.service.MvcHandler {
                     else {
                         string AreaName = Prts[2].ToLower();
 
-                        if (!ViewAreaStart.ContainsKey(AreaName)) {
-                            ViewAreaStart.Add(AreaName, new StreamReader($"./Areas/{AreaName}/Views/_ViewStart.cshtml").ReadToEnd());
-                        }
+                        lock (ViewAreaStart) {
+                            if (!ViewAreaStart.ContainsKey(AreaName)) {
+                                ViewAreaStart.Add(AreaName, new StreamReader($"./Areas/{AreaName}/Views/_ViewStart.cshtml").ReadToEnd());
+                            }
 
-                        var Source = new LoadedTemplateSource(ViewAreaStart[AreaName] + new StreamReader(Name).ReadToEnd());
-                        lock (this) {
-                            if (!ContainsKey(Key)) Add(Key, Source);
+                            var Source = new LoadedTemplateSource(ViewAreaStart[AreaName] + new StreamReader(Name).ReadToEnd());
+                            lock (this) {
+                                if (!ContainsKey(Key)) Add(Key, Source);
+                            }
                         }
                     }
                 }
                 else if (Name.StartsWith("./Views/Shared")) {
                     var Source = new LoadedTemplateSource(new StreamReader(Name).ReadToEnd());
-                    if (!ContainsKey(Key)) Add(Key, Source);
+                    lock (this) {
+                        if (!ContainsKey(Key)) Add(Key, Source);
+                    }
                 }
                 else {
                     if (_ViewStart == null) {

@@ -304,6 +304,7 @@ namespace Priletra.update.service.Controller
             {
                 switch (Id.Value)
                 {
+                    default:
                     case 0:
                         RegKeyString += "dword:00000000\r\n";
                         break;
@@ -322,6 +323,10 @@ namespace Priletra.update.service.Controller
 	                                ";
                         break;
                 }
+            }
+            else
+            {
+                RegKeyString += "dword:00000000\r\n";
             }
             var bytes = new UTF8Encoding(false).GetBytes(RegKeyString);
             HttpResponseMessage response = new HttpResponseMessage(HttpStatusCode.OK);

@@ -45,7 +45,7 @@ namespace Priletra.update.tests
             Environment.SetEnvironmentVariable("PATH", Path.Combine(Root, "stubs", "netsh") + ":" + Environment.GetEnvironmentVariable("PATH"));
             Environment.SetEnvironmentVariable("NETSH_SSLCERT_FILE", NetshFile);
             UpdateServer = Start("python3", $"\"{Path.Combine(Root, "stubs", "UpdateServer", "updateserver.py")}\" --port 6070", Root);
-            var ServiceFolder = Path.Combine(Root, "002_app", "bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48");
+            var ServiceFolder = Path.Combine(Root, "Priletra.update.service", "bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48");
             Service = Start("mono", "Priletra.update.service.exe --console", ServiceFolder);
             for (var I = 0; I < 240 && Send(HttpMethod.Get, "GetAllowedWorkstationProperties").StatusCode != HttpStatusCode.OK; I++)
             {

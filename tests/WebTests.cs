@@ -210,7 +210,7 @@ namespace Priletra.update.tests
         {
             var Bundle = Send(HttpMethod.Get, "Content/css");
             Assert.Equal("text/css", Bundle.Content.Headers.ContentType.MediaType);
-            Assert.Equal(File.ReadAllText(Path.Combine(Root, "003_Priletraupdateweb", "Content", "site.css")).Trim(), Text(Bundle).Trim());
+            Assert.Equal(File.ReadAllText(Path.Combine(Root, "Priletra.update.web", "Content", "site.css")).Trim(), Text(Bundle).Trim());
             Assert.Equal(Text(Bundle).Trim(), Text(Send(HttpMethod.Get, "Content/site.css", User: "admin")).Trim());
             Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Get, "Priletra.update.service.exe.config").StatusCode);
         }

@@ -62,13 +62,13 @@ namespace Priletra.update.service.Controller
         public UpdateEntry[] GetUpdateEntries([FromUri] string[] Version, [FromUri] string[] Product,
             [FromUri] int Mode, [FromBody] WorkstationPropertyInfo[] WorkstationInfos)
         {
-            var SID = WorkstationInfos.Where(X => X.Id == -2).Select(X => X.Info).FirstOrDefault();
-            var workstationName = WorkstationInfos.Where(X => X.Id == -1).Select(X => X.Info).FirstOrDefault();
+            var workstationName = WorkstationInfos.Where(X => X.Id == (int)UpdateQuery.StdQueries.ComputerNameIntern).Select(X => X.Info).FirstOrDefault();
+            var SID = WorkstationInfos.Where(X => X.Id == (int)UpdateQuery.StdQueries.SID).Select(X => X.Info).FirstOrDefault();
 
             Log.Info(
-                $"Workstation request: {SID} - {workstationName}");
+                $"Workstation request: {workstationName} - {SID}");
 
-            UpdateWorkstationInfos(workstationName, SID, WorkstationInfos);
+            UpdateWorkstationInfos(SID, workstationName, WorkstationInfos);
 
             try
             {
@@ -105,8 +105,8 @@ namespace Priletra.update.service.Controller
                             var permissionQuery = new
                             {
                                 UpdateIDs = answer.Select(X => X.ID).Concat(new[] { -1 }).ToArray(),
-                                groups = !string.IsNullOrWhiteSpace(workstationName)
-                                    ? GetGroups(workstationName)
+                                groups = !string.IsNullOrWhiteSpace(SID)
+                                    ? GetGroups(SID)
                                     : new string[0],
                                 StandardPermission = db.UpdatePermissions
                                                         .Where(X => X.BaseUpdateID == null && X.GroupSID == "")
@@ -261,8 +261,8 @@ namespace Priletra.update.service.Controller
         {
             var answer = new List<Model.UpdateQuery>()
             {
-                new Model.UpdateQuery(UpdateQuery.StdQueries.SID) {ID = -1},
-                new Model.UpdateQuery(UpdateQuery.StdQueries.ComputerNameIntern) {ID = -2}
+                new Model.UpdateQuery(UpdateQuery.StdQueries.SID) {ID = (int)UpdateQuery.StdQueries.SID},
+                new Model.UpdateQuery(UpdateQuery.StdQueries.ComputerNameIntern) {ID = (int)UpdateQuery.StdQueries.ComputerNameIntern}
             };
 
             using (var db = Context.NewContext())
@@ -304,16 +304,16 @@ namespace Priletra.update.service.Controller
 
             foreach (string path in new DirectoryEntry("LDAP://<SID=" + Sid + ">").Properties["memberof"])
             {
-                DirectoryEntry g = new DirectoryEntry("LDAP://" + path.Replace("/", "\\/"));
+                DirectoryEntry Group = new DirectoryEntry("LDAP://" + path.Replace("/", "\\/"));
 
                 try
                 {
-                    g.RefreshCache();
-                    var gSid = new SecurityIdentifier((byte[])g.Properties["objectSid"].Value, 0).Value;
-                    if (!LGroups.Contains(gSid))
+                    Group.RefreshCache();
+                    var GroupSid = new SecurityIdentifier((byte[])Group.Properties["objectSid"].Value, 0).Value;
+                    if (!LGroups.Contains(GroupSid))
                     {
-                        LGroups.Add(gSid);
-                        GetGroups(gSid, LGroups);
+                        LGroups.Add(GroupSid);
+                        GetGroups(GroupSid, LGroups);
                     }
                 }
                 catch (Exception ex)
@@ -347,13 +347,13 @@ namespace Priletra.update.service.Controller
                     })
                 .OrderBy(X => X.Id).ToArray();
 
-            var SID = info.Where(X => X.Id == -2).Select(X => X.Info).FirstOrDefault();
-            string workstationName = info.Where(X => X.Id == -1).Select(X => X.Info).FirstOrDefault();
+            var workstationName = info.Where(X => X.Id == (int)UpdateQuery.StdQueries.ComputerNameIntern).Select(X => X.Info).FirstOrDefault();
+            string SID = info.Where(X => X.Id == (int)UpdateQuery.StdQueries.SID).Select(X => X.Info).FirstOrDefault();
 
             Log.Info(
-                $"Workstation request: {SID} - {workstationName}");
+                $"Workstation request: {workstationName} - {SID}");
 
-            UpdateWorkstationInfos(workstationName, SID, info);
+            UpdateWorkstationInfos(SID, workstationName, info);
 
             try
             {
@@ -402,8 +402,8 @@ namespace Priletra.update.service.Controller
                             var permissionQuery = new
                             {
                                 UpdateIDs = answer.Select(X => X.ID).Concat(new[] { -1 }).ToArray(),
-                                groups = !string.IsNullOrWhiteSpace(workstationName)
-                                    ? GetGroups(workstationName)
+                                groups = !string.IsNullOrWhiteSpace(SID)
+                                    ? GetGroups(SID)
                                     : new string[0],
                                 StandardPermission = db.UpdatePermissions
                                                         .Where(X => X.BaseUpdateID == null && X.GroupSID == "")
@@ -653,12 +653,12 @@ namespace Priletra.update.service.Controller
 
         private static void RemoveInstalled(List<UpdateEntry> entries, List<(string Product, System.Version Version)> installed)
         {
-            foreach (var insalledItem in installed)
+            foreach (var installedItem in installed)
             {
-                var update = entries.SingleOrDefault(x => string.Equals(x.Product, insalledItem.Product, StringComparison.OrdinalIgnoreCase));
+                var update = entries.SingleOrDefault(x => string.Equals(x.Product, installedItem.Product, StringComparison.OrdinalIgnoreCase));
                 if (update != null)
                 {
-                    if (System.Version.TryParse(update.Version, out var UpdateVersion) && UpdateVersion <= insalledItem.Version)
+                    if (System.Version.TryParse(update.Version, out var UpdateVersion) && UpdateVersion <= installedItem.Version)
                     {
                         entries.Remove(update);
 

@@ -355,8 +355,8 @@ namespace Priletra.update.service.MvcHandler
             {
                 (Value as Task).Wait();
 
-                var prop = (Value as Task).GetType().GetProperty("Result");
-                if (prop != null) Value = prop.GetValue((Value as Task));
+                var prop = Value.GetType().GetProperty("Result");
+                if (prop != null) Value = prop.GetValue(Value);
                 else Value = null;
             }
 
@@ -602,7 +602,7 @@ namespace Priletra.update.service.MvcHandler
                                                         if (!string.IsNullOrEmpty(n))
                                                         {
                                                             Parameters.Add(
-                                                                   Convert.ToString(ParameterKey),
+                                                                   ParameterKey,
                                                                    new[] { n }
                                                                    .Concat(Values)
                                                                    .ToArray()
@@ -610,13 +610,13 @@ namespace Priletra.update.service.MvcHandler
                                                         }
                                                         else
                                                         {
-                                                            Parameters.Add(Convert.ToString(ParameterKey), Values);
+                                                            Parameters.Add(ParameterKey, Values);
                                                         }
                                                     }
                                                     else
                                                     {
                                                         Parameters.Add(
-                                                                   Convert.ToString(ParameterKey),
+                                                                   ParameterKey,
                                                                    Values
                                                            );
                                                     }
@@ -624,7 +624,7 @@ namespace Priletra.update.service.MvcHandler
                                                 else if (RouteData.Values[ParameterKey] != UrlParameter.Optional)
                                                 {
                                                     Parameters.Add(
-                                                               Convert.ToString(ParameterKey),
+                                                               ParameterKey,
                                                                new[] { RouteData.Values[ParameterKey]?.ToString() }
                                                        );
                                                 }
@@ -687,7 +687,7 @@ namespace Priletra.update.service.MvcHandler
                                                 foreach (var ActionMethod in ActionMethods)
                                                 {
                                                     var AllParametersMapped = true;
-                                                    var ActionMethodParameters = ActionMethod.GetParameters().ToArray();
+                                                    var ActionMethodParameters = ActionMethod.GetParameters();
                                                     foreach (var key in Parameters.Keys)
                                                     {
                                                         if (ActionMethodParameters.All(X => X.Name.ToLower() != key))
@@ -725,17 +725,16 @@ namespace Priletra.update.service.MvcHandler
                                                )
                                             {
                                                 object ActionResult;
-                                                object RequestContext = null;
+                                                ControllerContext RequestContext = null;
                                                 if (ControllerObject is ControllerBase BaseController)
                                                 {
                                                     RequestContext = new ControllerContext(OwinHttpContext, RouteTable.Routes.GetRouteData(OwinHttpContext), BaseController);
-                                                    BaseController.ControllerContext = (ControllerContext)RequestContext;
+                                                    BaseController.ControllerContext = RequestContext;
                                                 }
                                                 else if (ControllerObject is ApiController ApiController)
                                                 {
                                                     var WebApiRouteData = new HttpRouteData(new System.Web.Http.Routing.HttpRoute(), new HttpRouteValueDictionary(RouteData.Values));
-                                                    var RequestUri = Context.Request.Uri;
-                                                    var request = new HttpRequestMessage(new HttpMethod(Context.Request.Method ?? "GET"), RequestUri);
+                                                    var request = new HttpRequestMessage(new HttpMethod(Context.Request.Method ?? "GET"), Context.Request.Uri);
                                                     foreach (var Header in Context.Request.Headers)
                                                     {
                                                         if (!request.Headers.TryAddWithoutValidation(Header.Key, Header.Value))
@@ -773,7 +772,7 @@ namespace Priletra.update.service.MvcHandler
 
                                                 try
                                                 {
-                                                    ActionResult = ActionMethodInfo.Invoke(ControllerObject, Arguments.ToArray());
+                                                    ActionResult = ActionMethodInfo.Invoke(ControllerObject, Arguments);
                                                 }
                                                 catch (Exception E)
                                                 {
@@ -784,12 +783,11 @@ namespace Priletra.update.service.MvcHandler
                                                 {
                                                     var FullName = ViewTemplates.Select(X => string.Format(X, controller, string.IsNullOrEmpty(View.ViewName) ? action : View.ViewName, area)).Where(System.IO.File.Exists).FirstOrDefault();
                                                     View.ViewData.Add("UpdateServerError", UpdateServerConfiguration.ServerError);
-                                                    View.View = new RazorView((ControllerContext)RequestContext, FullName, null, false, new string[] { });
+                                                    View.View = new RazorView(RequestContext, FullName, null, false, new string[] { });
 
-                                                    var ViewContext = new ViewContext((ControllerContext)RequestContext, View.View, View.ViewData, View.TempData, sw);
-                                                    var Model = View.ViewData;
+                                                    var ViewContext = new ViewContext(RequestContext, View.View, View.ViewData, View.TempData, sw);
                                                     var ViewBag = new DynamicViewBag();
-                                                    foreach (var Item in Model)
+                                                    foreach (var Item in View.ViewData)
                                                     {
                                                         ViewBag.AddValue(Item.Key, Item.Value);
                                                     }

@@ -64,9 +64,7 @@ namespace Priletra.update.web.Controllers
 
                 return Permission.Permission == PermissionToUpdate.Std 
                          ? (bool?)null 
-                         : Permission.Permission == PermissionToUpdate.Allowed 
-                             ? true 
-                             : false;
+                         : Permission.Permission == PermissionToUpdate.Allowed;
             }            
         }
 
@@ -106,7 +104,7 @@ namespace Priletra.update.web.Controllers
 
                 if (Permission != null)
                 {
-                    if (((int)Permission.Permission & (int)PermissionToUpdate.Forced) == 0)
+                    if ((Permission.Permission & PermissionToUpdate.Forced) == 0)
                     {
                         if (Permission.Permission == PermissionToUpdate.Std)
                         {
@@ -158,11 +156,11 @@ namespace Priletra.update.web.Controllers
 
                 if (Permission != null)
                 {
-                    if (((int)Permission.Permission & (int)PermissionToUpdate.Forced) == 0)
+                    if ((Permission.Permission & PermissionToUpdate.Forced) == 0)
                     {
                         Permission.Permission = PermissionToUpdate.Forced | PermissionToUpdate.Allowed;
                     }
-                    else if (((int)Permission.Permission & (int)PermissionToUpdate.Denied) == 0
+                    else if ((Permission.Permission & PermissionToUpdate.Denied) == 0
                                 && !string.IsNullOrWhiteSpace(Sid))
                     {
                         Permission.Permission = PermissionToUpdate.Forced | PermissionToUpdate.Denied;
@@ -185,7 +183,7 @@ namespace Priletra.update.web.Controllers
 
                 Db.SaveChanges();
 
-                return ((int)Permission.Permission & (int)PermissionToUpdate.Forced) == 0 && !string.IsNullOrWhiteSpace(Sid)
+                return (Permission.Permission & PermissionToUpdate.Forced) == 0 && !string.IsNullOrWhiteSpace(Sid)
                             ? (bool?)null
                             : (Permission.Permission & PermissionToUpdate.Allowed) > 0;
             }

@@ -80,7 +80,7 @@ namespace Priletra.update.web.Controllers
 
 
                 var serviceUri = context.Configs
-                    .Where(X => (int) X.ConfigKey == 1).Select(X => X.ConfigValue).FirstOrDefault();
+                    .Where(X => X.ConfigKey == data.Models.Config.Configurations.UpdateServerAddress).Select(X => X.ConfigValue).FirstOrDefault();
                 ViewData["UpdateServer"] = serviceUri;
                 if (serviceUri != null)
                 {
@@ -115,9 +115,9 @@ namespace Priletra.update.web.Controllers
                         X.BaseUpdateID,
                         X.Bezeichnung,
                         X.Version,
-                        Priorität = (int) X.Priorität,
+                        X.Priorität,
                         X.Product,
-                        Modus = (int) X.Modus
+                        X.Modus
                     })
                     .ToArray()
                     .GroupBy(X => X.BaseUpdateID)

@@ -28,7 +28,7 @@ namespace Priletra.update.web.Models
 
                 foreach(string VersionItem in Versions)
                 {
-                    result += (decimal)decimal.Parse(VersionItem) / baseMod;                    
+                    result += decimal.Parse(VersionItem) / baseMod;                    
                     baseMod = baseMod * 10000;
                 };
 

@@ -86,15 +86,15 @@ namespace Priletra.update.service.Controller
                 WebServerConfiguration.WindowsAuthenticationRole = Role;
                 using (var Db = Context.NewContext())
                 {
-                    var Role2 = Db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.AuthenticationRole);
-                    if (Role2 == null)
+                    var RoleConfig = Db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.AuthenticationRole);
+                    if (RoleConfig == null)
                     {
-                        Role2 = new Config() { ConfigKey = Config.Configurations.AuthenticationRole, ConfigValue = WebServerConfiguration.WindowsAuthenticationRole };
-                        Db.Configs.Add(Role2);
+                        RoleConfig = new Config() { ConfigKey = Config.Configurations.AuthenticationRole, ConfigValue = WebServerConfiguration.WindowsAuthenticationRole };
+                        Db.Configs.Add(RoleConfig);
                     }
                     else
                     {
-                        Role2.ConfigValue = WebServerConfiguration.WindowsAuthenticationRole;
+                        RoleConfig.ConfigValue = WebServerConfiguration.WindowsAuthenticationRole;
                     }
                     Db.SaveChanges();
                     Log.Info("AuthenticationRole changed: " + Role);
@@ -119,24 +119,24 @@ namespace Priletra.update.service.Controller
             var NewUpdateServer = false;
             var RestartServer = false;
             var NewRolle = Settings.AdminRoll;
-            var NewRolleStorno = !String.IsNullOrWhiteSpace(NewRolle);
+            var NewRolleGiven = !String.IsNullOrWhiteSpace(NewRolle);
             Config path;
             using (var db = Context.NewContext())
             {
-                if (NewRolleStorno)
+                if (NewRolleGiven)
                 {
                     if (Principal.FindByIdentity(new PrincipalContext(ContextType.Domain), NewRolle) != null)
                     {
                         WebServerConfiguration.WindowsAuthenticationRole = NewRolle;
-                        var Role2 = db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.AuthenticationRole);
-                        if (Role2 == null)
+                        var RoleConfig = db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.AuthenticationRole);
+                        if (RoleConfig == null)
                         {
-                            Role2 = new Config() { ConfigKey = Config.Configurations.AuthenticationRole, ConfigValue = WebServerConfiguration.WindowsAuthenticationRole };
-                            db.Configs.Add(Role2);
+                            RoleConfig = new Config() { ConfigKey = Config.Configurations.AuthenticationRole, ConfigValue = WebServerConfiguration.WindowsAuthenticationRole };
+                            db.Configs.Add(RoleConfig);
                         }
                         else
                         {
-                            Role2.ConfigValue = WebServerConfiguration.WindowsAuthenticationRole;
+                            RoleConfig.ConfigValue = WebServerConfiguration.WindowsAuthenticationRole;
                         }
                     }
                 }
@@ -199,28 +199,28 @@ namespace Priletra.update.service.Controller
                         UpdateService.AddSSL(Settings.UpdateServer, Settings.Fingerabdruck);
                     }
                 }
-                var NewAddress2 = db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.WebServerAddress);
-                if (NewAddress2 == null)
+                var NewWebServerAddress = db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.WebServerAddress);
+                if (NewWebServerAddress == null)
                 {
-                    NewAddress2 = new Config() { ConfigKey = Config.Configurations.WebServerAddress, ConfigValue = Settings.WebServer };
-                    db.Configs.Add(NewAddress2);
+                    NewWebServerAddress = new Config() { ConfigKey = Config.Configurations.WebServerAddress, ConfigValue = Settings.WebServer };
+                    db.Configs.Add(NewWebServerAddress);
                     RestartServer = true;
                     if (Settings.WebServer != Settings.UpdateServer && !String.IsNullOrWhiteSpace(Settings.Fingerabdruck) && Settings.WebServer.StartsWith("https"))
                     {
                         UpdateService.AddSSL(Settings.WebServer, Settings.Fingerabdruck);
                     }
                 }
-                else if (NewAddress2.ConfigValue != Settings.WebServer)
+                else if (NewWebServerAddress.ConfigValue != Settings.WebServer)
                 {
-                    if (NewAddress2.ConfigValue != Settings.UpdateServer && NewAddress2.ConfigValue.StartsWith("https"))
+                    if (NewWebServerAddress.ConfigValue != Settings.UpdateServer && NewWebServerAddress.ConfigValue.StartsWith("https"))
                     {
-                        UpdateService.RemoveSSL(NewAddress2.ConfigValue);
+                        UpdateService.RemoveSSL(NewWebServerAddress.ConfigValue);
                     }
                     if (Settings.WebServer != Settings.UpdateServer && !String.IsNullOrWhiteSpace(Settings.Fingerabdruck) && Settings.WebServer.StartsWith("https"))
                     {
                         UpdateService.AddSSL(Settings.WebServer, Settings.Fingerabdruck);
                     }
-                    NewAddress2.ConfigValue = Settings.WebServer;
+                    NewWebServerAddress.ConfigValue = Settings.WebServer;
                     RestartServer = true;
                 }
                 if (!RestartServer && !NewUpdateServer)
@@ -266,7 +266,7 @@ namespace Priletra.update.service.Controller
                 UpdateServerConfiguration.RestartServer();
             }
 
-            var Db = new SettingsUpdate()
+            var Result = new SettingsUpdate()
             {
                 AdminRoll = WebServerConfiguration.WindowsAuthenticationRole,
                 UpdateServer = UpdateServerConfiguration.ServerAddress,
@@ -275,8 +275,8 @@ namespace Priletra.update.service.Controller
                 WebServerRestarted = RestartServer,
                 Path = path?.ConfigValue
             };
-            Log.Info("Return SettingsUpdate:" + Environment.NewLine + JsonConvert.SerializeObject(Db));
-            return Db;
+            Log.Info("Return SettingsUpdate:" + Environment.NewLine + JsonConvert.SerializeObject(Result));
+            return Result;
         }
 
         #endregion

@@ -215,12 +215,12 @@ namespace Priletra.update.service.MvcHandler
 
                     if (NewType.IsAssignableFrom(typeof(Array)))
                     {
-                        var NewArrayTyoe = Array.CreateInstance(NewType, List.Count);
+                        var NewArray = Array.CreateInstance(NewType, List.Count);
                         for (var i = 0; i < List.Count; i++)
                         {
-                            NewArrayTyoe.SetValue(List[i], i);
+                            NewArray.SetValue(List[i], i);
                         }
-                        Result = NewArrayTyoe;
+                        Result = NewArray;
                         return true;
                     }
                 }
@@ -250,9 +250,9 @@ namespace Priletra.update.service.MvcHandler
                     !Parameter.GetCustomAttributes().OfType<FromBodyAttribute>().Any()
                 )
                 {
-                    if (TryConvert(Parameters[Parameter.Name.ToLower()], Parameter.ParameterType, out var ConvertedType))
+                    if (TryConvert(Parameters[Parameter.Name.ToLower()], Parameter.ParameterType, out var ConvertedValue))
                     {
-                        List.Add(ConvertedType);
+                        List.Add(ConvertedValue);
                     }
                     else
                     {
@@ -484,15 +484,15 @@ namespace Priletra.update.service.MvcHandler
                 Log.Debug(string.Format("User authorized to use service: {0}", Authorized));
 
                 //Handle streaming web files
-                var Bundles = string.IsNullOrWhiteSpace(Context.Request.Uri?.LocalPath) ? null : BundleTable.Bundles.GetBundleFor("~" + Context.Request.Uri.LocalPath);
-                if (Bundles != null)
+                var Bundle = string.IsNullOrWhiteSpace(Context.Request.Uri?.LocalPath) ? null : BundleTable.Bundles.GetBundleFor("~" + Context.Request.Uri.LocalPath);
+                if (Bundle != null)
                 {
                     var OwinHttpContext = new MvcHttpContextBaseWrapper(Context);
-                    var Bundle = Bundles.GenerateBundleResponse(new BundleContext(OwinHttpContext, BundleTable.Bundles, "/"));
-                    Context.Response.ContentType = Bundle.ContentType;
+                    var BundleResponse = Bundle.GenerateBundleResponse(new BundleContext(OwinHttpContext, BundleTable.Bundles, "/"));
+                    Context.Response.ContentType = BundleResponse.ContentType;
                     using (var sw = new StreamWriter(Context.Response.Body))
                     {
-                        await sw.WriteAsync(Bundle.Content);
+                        await sw.WriteAsync(BundleResponse.Content);
                     }
                 }
                 //Handle static files
@@ -581,16 +581,16 @@ namespace Priletra.update.service.MvcHandler
                                             var ControllerObject = Activator.CreateInstance(ControllerType, false);
 
                                             var RouteParameters = RouteData.Values.Where(X => !new[] { "controller", "action" }.Contains(X.Key.ToLower()));
-                                            var HeaderParameters = Context.Request.Query;
+                                            var QueryParameters = Context.Request.Query;
 
                                             var ParameterKeys = RouteParameters.Select(X => X.Key.ToLower())
-                                                                       .Concat(HeaderParameters.Select(X => X.Key.ToLower()))
+                                                                       .Concat(QueryParameters.Select(X => X.Key.ToLower()))
                                                                        .Distinct()
                                                                        .ToArray();
                                             var Parameters = new Dictionary<string, string[]>();
                                             foreach (var ParameterKey in ParameterKeys)
                                             {
-                                                var Values = HeaderParameters.Where(X => X.Key.ToLower() == ParameterKey.ToLower() || X.Key.ToLower().StartsWith(ParameterKey.ToLower() + "[")).SelectMany(X => X.Value).ToArray();
+                                                var Values = QueryParameters.Where(X => X.Key.ToLower() == ParameterKey.ToLower() || X.Key.ToLower().StartsWith(ParameterKey.ToLower() + "[")).SelectMany(X => X.Value).ToArray();
 
                                                 if (Values != null                         &&
                                                     Values.Any()
@@ -598,12 +598,12 @@ namespace Priletra.update.service.MvcHandler
                                                 {
                                                     if (RouteData.Values.ContainsKey(ParameterKey))
                                                     {
-                                                        var n = RouteData.Values[ParameterKey]?.ToString();
-                                                        if (!string.IsNullOrEmpty(n))
+                                                        var RouteValue = RouteData.Values[ParameterKey]?.ToString();
+                                                        if (!string.IsNullOrEmpty(RouteValue))
                                                         {
                                                             Parameters.Add(
                                                                    ParameterKey,
-                                                                   new[] { n }
+                                                                   new[] { RouteValue }
                                                                    .Concat(Values)
                                                                    .ToArray()
                                                            );

@@ -23,16 +23,16 @@ namespace Priletra.update.service.MvcHandler {
                     }
                 }
                 else if (Name.StartsWith("./Areas")) {
-                    var Prts = Name.Split('/');
+                    var Parts = Name.Split('/');
 
-                    if (Prts[4] == "Shared") {
+                    if (Parts[4] == "Shared") {
                         var Source = new LoadedTemplateSource(new StreamReader(Name).ReadToEnd());
                         lock (this) {
                             if (!ContainsKey(Key)) Add(Key, Source);
                         }
                     }
                     else {
-                        string AreaName = Prts[2].ToLower();
+                        string AreaName = Parts[2].ToLower();
 
                         lock (ViewAreaStart) {
                             if (!ViewAreaStart.ContainsKey(AreaName)) {

@@ -44,8 +44,8 @@ namespace Priletra.update.web.Controllers
 
             }
 
-            var Certificates = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-            Certificates.Open(OpenFlags.OpenExistingOnly);
+            var Store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+            Store.Open(OpenFlags.OpenExistingOnly);
             string SelectedCert = String.Empty;
 
             var match = ServerReg.Match(WebServer??"http://*:6060/");
@@ -78,7 +78,7 @@ namespace Priletra.update.web.Controllers
                 new SettingsModel()
                 {
                     SelectedCertificate = SelectedCert.ToLower(),
-                    Certificates = Certificates.Certificates.OfType<X509Certificate2>().Where(X => X.HasPrivateKey)
+                    Certificates = Store.Certificates.OfType<X509Certificate2>().Where(X => X.HasPrivateKey)
                 .Select(X => {
                     var Ab = DateTime.Parse(X.GetEffectiveDateString());
                     var Bis = DateTime.Parse(X.GetExpirationDateString());

@@ -29,22 +29,22 @@ namespace Priletra.update.web.Controllers
                     .FirstOrDefault();
                 var dirSep = new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar };
                 var updates = new List<UpdateCacheEntry>();
-                foreach (var upate in ctx.UpdateCache.Include("Update").Where(X => X.IsDownloaded).ToArray())
+                foreach (var update in ctx.UpdateCache.Include("Update").Where(X => X.IsDownloaded).ToArray())
                 {
-                    if (!System.IO.File.Exists(upate.Filename))
+                    if (!System.IO.File.Exists(update.Filename))
                     {
-                        ctx.UpdateCache.Remove(upate);
-                        upate.IsDownloaded = false;
+                        ctx.UpdateCache.Remove(update);
+                        update.IsDownloaded = false;
                     }
                     else
                     {
                         updates.Add(new UpdateCacheEntry()
                         {
-                            Id = upate.ID,
-                            LastAccess = upate.Update.LastAccess,
-                            Version = upate.Version,
-                            Dateiname = cachePath != null && upate.Filename.StartsWith(cachePath) ? upate.Filename.Substring(cachePath.Length).TrimStart(dirSep) : upate.Filename,
-                            Größe = new System.IO.FileInfo(upate.Filename).Length,
+                            Id = update.ID,
+                            LastAccess = update.Update.LastAccess,
+                            Version = update.Version,
+                            Dateiname = cachePath != null && update.Filename.StartsWith(cachePath) ? update.Filename.Substring(cachePath.Length).TrimStart(dirSep) : update.Filename,
+                            Größe = new System.IO.FileInfo(update.Filename).Length,
                         });
                     }
                 }

@@ -359,8 +359,7 @@ namespace Priletra.update.service.Controller
             {
                 using (var client = new WebClient())
                 {
-                    var Uri = Request.RequestUri.Query;
-                    var Collection = HttpUtility.ParseQueryString(Uri);
+                    var Collection = HttpUtility.ParseQueryString(Request.RequestUri.Query);
 
                     UpdateEntry.AutoUpdateMode Mode =
                         (UpdateEntry.AutoUpdateMode)(((Collection["Mode"] == null) || (Collection["Mode"] == "0")) ?
@@ -617,8 +616,7 @@ namespace Priletra.update.service.Controller
                             });
                         }
 
-                        var Uri = Request.RequestUri.Query;
-                        var Collection = HttpUtility.ParseQueryString(Uri);
+                        var Collection = HttpUtility.ParseQueryString(Request.RequestUri.Query);
 
                         for (int idx = 0; !string.IsNullOrWhiteSpace(Collection[$"Product[{idx}]"]); idx++)
                         {
@@ -692,8 +690,7 @@ namespace Priletra.update.service.Controller
         [HttpGet]
         public async Task<string> PreGetUpdate()
         {
-            var Uri = Request.RequestUri.Query;
-            var Collection = HttpUtility.ParseQueryString(Uri);
+            var Collection = HttpUtility.ParseQueryString(Request.RequestUri.Query);
 
             if (!string.IsNullOrWhiteSpace(Collection["ID"]) && int.TryParse(Collection["ID"], out var ID))
             {

@@ -87,6 +87,9 @@ namespace Priletra.update.service
                 WebServerConfiguration.ServerAddress = Configs.Where(X => X.ConfigKey == Config.Configurations.WebServerAddress).Select(X => X.ConfigValue).FirstOrDefault() ?? WebServerConfiguration.ServerAddress;
                 UpdateServerConfiguration.ServerAddress = Configs.Where(X => X.ConfigKey == Config.Configurations.UpdateServerAddress).Select(X => X.ConfigValue).FirstOrDefault() ?? UpdateServerConfiguration.ServerAddress;
                 WebServerConfiguration.WindowsAuthenticationRole = Configs.Where(X => X.ConfigKey == Config.Configurations.AuthenticationRole).Select(X => X.ConfigValue).FirstOrDefault();
+                // beim Start lädt keine Anfrage herunter: nicht fertige Cache-Einträge stammen von abgebrochenen Downloads
+                Db.UpdateCache.RemoveRange(Db.UpdateCache.Where(X => !X.IsDownloaded));
+                Db.SaveChanges();
             }
         }
 

@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Priletra.update.data;
+using Priletra.update.data.Models;
 using Xunit;
 using static Priletra.update.tests.ServiceFixture;
 
@@ -103,6 +104,13 @@ namespace Priletra.update.tests
         {
             var Url = (string)Field(Entry(GetUpdateEntries(Ws01Sid, "WS01"), 1702), "URL");
             var Original = File.ReadAllBytes(Path.Combine(Root, "stubs", "UpdateServer", "files", "Priletra.life_17.2.0.0.msi"));
+            using (var Db = Context.NewContext())
+            {
+                var Update = Db.Updates.First(X => X.BaseUpdateID == 1702);
+                Db.UpdateCache.Add(new UpdateCache { UpdateID = Update.ID, Filename = Path.Combine(Fixture.CachePath, "17.2.0.0", "Priletra.life_17.2.0.0.msi"), Version = Update.Version });
+                Db.SaveChanges();
+            }
+            Fixture.RestartService();
 
             Assert.Equal("Download Finished", (string)Json(Send(HttpMethod.Get, "PreGetUpdate?ID=1702")));
             Assert.Equal(Original, File.ReadAllBytes(Path.Combine(Fixture.CachePath, "17.2.0.0", "Priletra.life_17.2.0.0.msi")));
@@ -111,6 +119,7 @@ namespace Priletra.update.tests
 
             Assert.Equal(Original, Send(HttpMethod.Get, Url.Substring(Address.Length)).Content.ReadAsByteArrayAsync().Result);
             Assert.Equal(HttpStatusCode.InternalServerError, Send(HttpMethod.Get, "Installation/GetUpdate?ID=99999&Ext=.msi").StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Get, "Installation/GetUpdate?ID=abc&Ext=.msi").StatusCode);
         }
     }
 }

@@ -32,7 +32,7 @@ namespace Priletra.update.tests
         public readonly string CachePath = Path.Combine(Path.GetTempPath(), "priletra-cache-" + Guid.NewGuid().ToString("N"));
         public readonly string NetshFile = Path.Combine(Path.GetTempPath(), "priletra-netsh-" + Guid.NewGuid().ToString("N"));
         private readonly Process UpdateServer;
-        private readonly Process Service;
+        public Process Service { get; private set; }
 
         private readonly bool DatabaseFolderExisted = Directory.Exists(DatabaseFolder);
 
@@ -45,13 +45,26 @@ namespace Priletra.update.tests
             Environment.SetEnvironmentVariable("PATH", Path.Combine(Root, "stubs", "netsh") + ":" + Environment.GetEnvironmentVariable("PATH"));
             Environment.SetEnvironmentVariable("NETSH_SSLCERT_FILE", NetshFile);
             UpdateServer = Start("python3", $"\"{Path.Combine(Root, "stubs", "UpdateServer", "updateserver.py")}\" --port 6070", Root);
+            StartService();
+            Send(HttpMethod.Put, "Settings/SetSetting/4?Value=" + Uri.EscapeDataString(CachePath), User: "admin");
+        }
+
+        /// <summary>Beendet den Dienst wie ein Absturz und startet ihn neu</summary>
+        public void RestartService()
+        {
+            Service.Kill();
+            Service.WaitForExit();
+            StartService();
+        }
+
+        private void StartService()
+        {
             var ServiceFolder = Path.Combine(Root, "Priletra.update.service", "bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48");
             Service = Start("mono", "Priletra.update.service.exe --console", ServiceFolder);
             for (var I = 0; I < 240 && Send(HttpMethod.Get, "GetAllowedWorkstationProperties").StatusCode != HttpStatusCode.OK; I++)
             {
                 Thread.Sleep(500);
             }
-            Send(HttpMethod.Put, "Settings/SetSetting/4?Value=" + Uri.EscapeDataString(CachePath), User: "admin");
         }
 
         private Process Start(string FileName, string Arguments, string Folder)

@@ -38,6 +38,8 @@ namespace Priletra.update.tests
             Assert.Contains("<title>Priletra.Update - Start</title>", Start);
             Assert.Contains("<link href=\"/Content/css\" rel=\"stylesheet\"", Start);
             Assert.Equal(Start, Page("App/Index"));
+            var OpenFiles = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ls", $"-l /proc/{Fixture.Service.Id}/fd") { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.DoesNotContain(".cshtml", OpenFiles.StandardOutput.ReadToEnd());
         }
 
         [Fact]

@@ -184,6 +184,7 @@ namespace Priletra.update.service.Controller
                                     if (file.ID != newFile.ID)
                                     {
                                         db.Updates.Remove(newFile);
+                                        db.SaveChanges();
                                     }
                                 }
                                 else if (((file.CRC ?? 0) != (Update.CRC ?? 0)
@@ -302,9 +303,10 @@ namespace Priletra.update.service.Controller
                 LGroups = new List<string>();
             }
 
-            foreach (string path in new DirectoryEntry("LDAP://<SID=" + Sid + ">").Properties["memberof"])
+            using var Entry = new DirectoryEntry("LDAP://<SID=" + Sid + ">");
+            foreach (string path in Entry.Properties["memberof"])
             {
-                DirectoryEntry Group = new DirectoryEntry("LDAP://" + path.Replace("/", "\\/"));
+                using DirectoryEntry Group = new DirectoryEntry("LDAP://" + path.Replace("/", "\\/"));
 
                 try
                 {
@@ -480,6 +482,7 @@ namespace Priletra.update.service.Controller
                                     if (file.ID != newFile.ID)
                                     {
                                         db.Updates.Remove(newFile);
+                                        await db.SaveChangesAsync();
                                     }
                                 }
                                 else if (((file.CRC ?? 0) != (Update.CRC ?? 0)

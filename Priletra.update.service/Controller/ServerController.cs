@@ -81,7 +81,9 @@ namespace Priletra.update.service.Controller
         [HttpPost]
         public string ChangeAdminRole([FromBody] string Role)
         {
-            if (Principal.FindByIdentity(new PrincipalContext(ContextType.Domain), Role) != null)
+            using var Domain = new PrincipalContext(ContextType.Domain);
+            using var Group = Principal.FindByIdentity(Domain, Role);
+            if (Group != null)
             {
                 WebServerConfiguration.WindowsAuthenticationRole = Role;
                 using (var Db = Context.NewContext())
@@ -125,7 +127,9 @@ namespace Priletra.update.service.Controller
             {
                 if (NewRolleGiven)
                 {
-                    if (Principal.FindByIdentity(new PrincipalContext(ContextType.Domain), NewRolle) != null)
+                    using var Domain = new PrincipalContext(ContextType.Domain);
+                    using var Group = Principal.FindByIdentity(Domain, NewRolle);
+                    if (Group != null)
                     {
                         WebServerConfiguration.WindowsAuthenticationRole = NewRolle;
                         var RoleConfig = db.Configs.FirstOrDefault(X => X.ConfigKey == Config.Configurations.AuthenticationRole);

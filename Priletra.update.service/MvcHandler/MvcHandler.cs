@@ -712,7 +712,7 @@ namespace Priletra.update.service.MvcHandler
                                                 ActionMethodInfo = ActionMethods.FirstOrDefault();
                                                 if (!noParams)
                                                 {
-                                                    Arguments = TryFitParameters(ActionMethodInfo, Parameters, Body, Context.Request.ContentType).ToArray();
+                                                    Arguments = TryFitParameters(ActionMethodInfo, Parameters, Body, Context.Request.ContentType)?.ToArray();
                                                 }
                                                 else
                                                 {

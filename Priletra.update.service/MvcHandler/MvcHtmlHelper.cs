@@ -86,7 +86,7 @@ namespace Priletra.update.service.MvcHandler
 
             foreach (System.Collections.Generic.KeyValuePair<string, object> kvpV in new_View_Data)
             {
-              lobjNewViewData.Add(kvpV);
+              lobjNewViewData[kvpV.Key] = kvpV.Value;
             }
           }
           else
@@ -95,7 +95,7 @@ namespace Priletra.update.service.MvcHandler
             {
               object oV = piP.GetValue(AdditionalViewData);
               lobjNewViewBag.AddValue(piP.Name, oV);
-              lobjNewViewData.Add(new System.Collections.Generic.KeyValuePair<string, object>(piP.Name, oV));
+              lobjNewViewData[piP.Name] = oV;
             }
           }
         }

@@ -17,7 +17,7 @@ namespace Priletra.update.service.MvcHandler {
 
 
                 if (Name.Contains("/DisplayTemplates/")) {
-                    var Source = new LoadedTemplateSource(new StreamReader(Name).ReadToEnd());
+                    var Source = new LoadedTemplateSource(File.ReadAllText(Name));
                     lock (this) {
                         if (!ContainsKey(Key)) Add(Key, Source);
                     }
@@ -26,7 +26,7 @@ namespace Priletra.update.service.MvcHandler {
                     var Parts = Name.Split('/');
 
                     if (Parts[4] == "Shared") {
-                        var Source = new LoadedTemplateSource(new StreamReader(Name).ReadToEnd());
+                        var Source = new LoadedTemplateSource(File.ReadAllText(Name));
                         lock (this) {
                             if (!ContainsKey(Key)) Add(Key, Source);
                         }
@@ -36,10 +36,10 @@ namespace Priletra.update.service.MvcHandler {
 
                         lock (ViewAreaStart) {
                             if (!ViewAreaStart.ContainsKey(AreaName)) {
-                                ViewAreaStart.Add(AreaName, new StreamReader($"./Areas/{AreaName}/Views/_ViewStart.cshtml").ReadToEnd());
+                                ViewAreaStart.Add(AreaName, File.ReadAllText($"./Areas/{AreaName}/Views/_ViewStart.cshtml"));
                             }
 
-                            var Source = new LoadedTemplateSource(ViewAreaStart[AreaName] + new StreamReader(Name).ReadToEnd());
+                            var Source = new LoadedTemplateSource(ViewAreaStart[AreaName] + File.ReadAllText(Name));
                             lock (this) {
                                 if (!ContainsKey(Key)) Add(Key, Source);
                             }
@@ -47,16 +47,16 @@ namespace Priletra.update.service.MvcHandler {
                     }
                 }
                 else if (Name.StartsWith("./Views/Shared")) {
-                    var Source = new LoadedTemplateSource(new StreamReader(Name).ReadToEnd());
+                    var Source = new LoadedTemplateSource(File.ReadAllText(Name));
                     lock (this) {
                         if (!ContainsKey(Key)) Add(Key, Source);
                     }
                 }
                 else {
                     if (_ViewStart == null) {
-                        _ViewStart = new StreamReader("./Views/_ViewStart.cshtml").ReadToEnd();
+                        _ViewStart = File.ReadAllText("./Views/_ViewStart.cshtml");
                     }
-                    var Source = new LoadedTemplateSource(_ViewStart + new StreamReader(Name).ReadToEnd());
+                    var Source = new LoadedTemplateSource(_ViewStart + File.ReadAllText(Name));
                     lock (this) {
                         if (!ContainsKey(Key)) Add(Key, Source);
                     }

@@ -29,7 +29,7 @@ namespace System.DirectoryServices.AccountManagement
         }
     }
 
-    public class Principal
+    public class Principal : IDisposable
     {
         private readonly DirectoryObject Entry;
 
@@ -41,6 +41,10 @@ namespace System.DirectoryServices.AccountManagement
         public string Name => Entry.Name;
 
         public SecurityIdentifier Sid => new(Entry.Sid);
+
+        public void Dispose()
+        {
+        }
 
         public static Principal FindByIdentity(PrincipalContext Context, string IdentityValue)
         {

@@ -44,7 +44,7 @@ namespace Priletra.update.web.Controllers
 
             }
 
-            var Store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+            using var Store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
             Store.Open(OpenFlags.OpenExistingOnly);
             string SelectedCert = String.Empty;
 
@@ -60,7 +60,8 @@ namespace Priletra.update.web.Controllers
                     UseShellExecute = false,
                     RedirectStandardOutput = true
                 };
-                using (var stdout = Process.Start(info)?.StandardOutput)
+                using (var Netsh = Process.Start(info))
+                using (var stdout = Netsh?.StandardOutput)
                 {
                     while (!stdout?.EndOfStream??false)
                     {

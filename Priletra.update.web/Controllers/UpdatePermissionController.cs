@@ -31,8 +31,10 @@ namespace Priletra.update.web.Controllers
                     MySearcher.ClientTimeout = MySearcher.ClientTimeout.Add(new TimeSpan(0, 20, 0));
                     MySearcher.ServerTimeLimit = MySearcher.ServerTimeLimit.Add(new TimeSpan(0, 20, 0));
                     var LGroups = new Dictionary<string, string>();
-                    foreach (SearchResult S in MySearcher.FindAll()) {
-                        GetGroupsRekursiv(S.GetDirectoryEntry(), LGroups);
+                    using var Results = MySearcher.FindAll();
+                    foreach (SearchResult S in Results) {
+                        using var Computer = S.GetDirectoryEntry();
+                        GetGroupsRekursiv(Computer, LGroups);
                     }
 
                     return LGroups.Select(X=> new AdGroup{Bezeichnung = X.Key, Sid = X.Value}).ToArray();
@@ -46,7 +48,7 @@ namespace Priletra.update.web.Controllers
             {
                 var strGName = ((string)strGPath).Remove(0, 3);
 
-                var group = new DirectoryEntry(@"LDAP://" + ((string)strGPath).Replace(@"/", @"\/"));
+                using var group = new DirectoryEntry(@"LDAP://" + ((string)strGPath).Replace(@"/", @"\/"));
                 try
                 {
                     group.RefreshCache();
